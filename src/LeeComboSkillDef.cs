@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using RockLeeMod.Survivors.Lee.SkillStates;
+using RoR2;
 using RoR2.Skills;
 
 namespace RockLeeMod.Survivors.Lee

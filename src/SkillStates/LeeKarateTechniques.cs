@@ -6,7 +6,7 @@ using RoR2.Networking;
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace RockLeeMod.Survivors.Lee.SkillStates
+namespace RockLeeMod.Survivors.Lee
 {
     // ===================== shared phase logic for front / reverse lotus =====================
     static class LeeSkillUtil
@@ -203,6 +203,10 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 : (h ? h.transform.position : Vector3.zero);
         }
     }
+}
+
+namespace RockLeeMod.Survivors.Lee.SkillStates
+{
 
     static class LeeFx
     {

@@ -1,0 +1,62 @@
+using System;
+using RoR2;
+using SurvivorFramework.Mastery;
+using SurvivorFramework.Resources;
+using SurvivorFramework.UI;
+using UnityEngine;
+
+namespace SurvivorFramework.Ninja
+{
+    // Chakra charging: while the charge key is held the body's pool refills faster and the charge
+    // pose plays. The HUD shows which key does it.
+    public class NinjaChakra : MonoBehaviour
+    {
+        // Plain value: charging adds 25 chakra per second on top of the pool's own regeneration.
+        public static float chargeRate = 25f;
+
+        public Func<bool> chargeKeyHeld;
+        public string chargeLayer;
+        public Func<KeyCode> hintKey;
+        public MasteryTracker mastery;
+
+        public bool isCharging { get; private set; }
+
+        private CharacterBody body;
+        private ResourcePool pool;
+        private UnityEngine.UI.Text hint;
+
+        private void Awake()
+        {
+            body = GetComponent<CharacterBody>();
+            pool = GetComponent<ResourcePool>();
+            mastery = GetComponent<MasteryTracker>();
+        }
+
+        private void FixedUpdate()
+        {
+            bool alive = body && body.healthComponent && body.healthComponent.alive;
+            bool charging = alive && chargeKeyHeld != null && chargeKeyHeld();
+            if (charging && pool) pool.Add(chargeRate * Time.fixedDeltaTime);
+            if (charging == isCharging) return;
+            isCharging = charging;
+            // The pose holds while charging; the empty state hands the layer back.
+            var model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
+            var animator = model ? model.GetComponent<Animator>() : null;
+            int layer = animator && chargeLayer != null ? animator.GetLayerIndex(chargeLayer) : -1;
+            if (layer >= 0) animator.CrossFadeInFixedTime(charging ? "ChargeChakra" : "BufferEmpty", 0.1f, layer);
+        }
+
+        private void Update()
+        {
+            if (hintKey == null) return;
+            // The HUD may appear after the body, so the hint is added once there is one.
+            if (!hint)
+            {
+                var line = HudLines.Add(gameObject, "ChakraHint");
+                if (!line) return;
+                hint = line.AddComponent<UnityEngine.UI.Text>();
+            }
+            hint.text = "Hold " + NinjaKeyHints.KeyLabel(hintKey()) + ": charge chakra";
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using SurvivorFramework.UI;
+using UnityEngine;
+
+namespace SurvivorFramework.Resources
+{
+    // A spendable pool (chakra, mana, ...) that regenerates over time and shows as a bar on the
+    // HUD that follows its body.
+    public class ResourcePool : MonoBehaviour
+    {
+        public string displayName = "Resource";
+        // Plain values: a pool of 100 that starts full and regenerates 5 per second.
+        public float max = 100f;
+        public float current = 100f;
+        public float regeneration = 5f;
+
+        private GameObject bar;
+        private UnityEngine.UI.Image fill;
+        private UnityEngine.UI.Text label;
+
+        public bool CanAfford(float amount) => current >= amount;
+
+        // Spends nothing unless the whole amount can be paid.
+        public bool TrySpend(float amount)
+        {
+            if (!CanAfford(amount)) return false;
+            current -= amount;
+            return true;
+        }
+
+        public void Add(float amount) => current = Mathf.Clamp(current + amount, 0f, max);
+
+        private void FixedUpdate() => Add(regeneration * Time.fixedDeltaTime);
+
+        private void Update()
+        {
+            // The HUD may appear after the body, so the bar is added once there is one.
+            if (!bar)
+            {
+                bar = HudLines.Add(gameObject, displayName);
+                if (!bar) return;
+                fill = bar.AddComponent<UnityEngine.UI.Image>();
+                label = bar.AddComponent<UnityEngine.UI.Text>();
+            }
+            bar.name = displayName;
+            fill.fillAmount = max > 0f ? current / max : 0f;
+            label.text = displayName + " " + Mathf.FloorToInt(current) + "/" + Mathf.FloorToInt(max);
+        }
+    }
+}

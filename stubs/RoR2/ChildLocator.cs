@@ -1,0 +1,19 @@
+// Stand-in for the game's ChildLocator: named transforms of a model.
+using System;
+using UnityEngine;
+
+public class ChildLocator : MonoBehaviour
+{
+    [Serializable]
+    public struct NameTransformPair
+    {
+        public string name;
+        public Transform transform;
+    }
+
+    public NameTransformPair[] transformPairs = new NameTransformPair[0];
+
+    public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
+    public Transform FindChild(string childName) => Array.Find(transformPairs, p => p.name == childName).transform;
+    public GameObject FindChildGameObject(string childName) => FindChild(childName)?.gameObject;
+}
