@@ -10,55 +10,71 @@ using RoR2.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Example
+namespace RockLeeMod.Example
 {
-    // The host's part and no more: start the plug-in like BepInEx, load the content like the game, build a stage
-    // with the player's survivor, then play the commands read from standard input, one a line.
+    // Reads the commands from standard input, one a line, and plays them on the host.
     public static class Program
     {
-        private const float StepTime = 0.02f;
-
-        private static readonly string[] Buttons = { "primary", "secondary", "utility", "special", "jump" };
-        private static readonly SkillSlot[] Slots = { SkillSlot.Primary, SkillSlot.Secondary, SkillSlot.Utility, SkillSlot.Special };
-        // Labels are kept by body, so a destroyed body still has its name.
-        private static readonly Dictionary<UnityEngine.Object, string> labels = new Dictionary<UnityEngine.Object, string>(ReferenceEqualityComparer.Instance);
-        private static readonly List<CharacterBody> leeBodies = new List<CharacterBody>();
-        private static readonly List<CharacterBody> enemies = new List<CharacterBody>();
-        private static readonly Dictionary<EntityStateMachine, EntityState> lastStates = new Dictionary<EntityStateMachine, EntityState>();
-        private static readonly Dictionary<CharacterBody, HashSet<BuffDef>> buffsSeen = new Dictionary<CharacterBody, HashSet<BuffDef>>();
-        private static readonly HashSet<string> held = new HashSet<string>();
-        private static CharacterBody lee;
-        private static HUD hud;
-        private static Vector3 move, aim = Vector3.forward;
-        private static bool sprint;
-
         public static void Main()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            GlobalEventManager.onServerDamageDealt += r => Print($"dmg {Label(r.attackerBody)} -> {Label(r.victimBody)} {r.damageDealt:0.#} [{r.damageInfo.damageType.damageType}] hp {r.victim.health:0.#}");
+            var host = new Host(Console.Out);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                host.Run(line);
+        }
+    }
+
+    // The host's part and no more: start the plug-in like BepInEx, load the content like the game, build a stage
+    // with the player's survivor, then play commands. The plug-in and the content load once per process, as in
+    // the game; each new host builds its own stage and player.
+    public class Host
+    {
+        private static readonly string[] Buttons = { "primary", "secondary", "utility", "special", "jump" };
+        private static readonly SkillSlot[] Slots = { SkillSlot.Primary, SkillSlot.Secondary, SkillSlot.Utility, SkillSlot.Special };
+        // The events print on the newest host.
+        private static Host current;
+        // Labels are kept by body too, so a destroyed body still has its name.
+        private readonly Dictionary<UnityEngine.Object, string> labels = new Dictionary<UnityEngine.Object, string>(ReferenceEqualityComparer.Instance);
+        private readonly List<CharacterBody> leeBodies = new List<CharacterBody>();
+        public readonly List<CharacterBody> enemies = new List<CharacterBody>();
+        private readonly Dictionary<EntityStateMachine, EntityState> lastStates = new Dictionary<EntityStateMachine, EntityState>();
+        private readonly Dictionary<CharacterBody, HashSet<BuffDef>> buffsSeen = new Dictionary<CharacterBody, HashSet<BuffDef>>();
+        private readonly HashSet<string> held = new HashSet<string>();
+        private readonly TextWriter output;
+        public CharacterBody lee;
+        public HUD hud;
+        private Vector3 move, aim = Vector3.forward;
+        private bool sprint;
+
+        static Host()
+        {
+            GlobalEventManager.onServerDamageDealt += r => current.Print($"dmg {current.Label(r.attackerBody)} -> {current.Label(r.victimBody)} {r.damageDealt:0.#} [{r.damageInfo.damageType.damageType}] hp {r.victim.health:0.#}");
             CharacterBody.onBuffChanged += (body, buff, gained) =>
             {
-                if (!buffsSeen.TryGetValue(body, out var seen))
-                    buffsSeen[body] = seen = new HashSet<BuffDef>();
+                if (!current.buffsSeen.TryGetValue(body, out var seen))
+                    current.buffsSeen[body] = seen = new HashSet<BuffDef>();
                 seen.Add(buff);
-                Print($"buff {(gained ? "+" : "-")}{buff.name} {Label(body)} x{body.GetBuffCount(buff)}");
+                current.Print($"buff {(gained ? "+" : "-")}{buff.name} {current.Label(body)} x{body.GetBuffCount(buff)}");
             };
-            Util.onPlaySound += (sound, source) => Print($"sound {sound} {Label(source)}");
+            Util.onPlaySound += (sound, source) => current.Print($"sound {sound} {current.Label(source)}");
 
             // BepInEx finds the [BepInPlugin] class in the mod's DLL and starts it; the game then loads the
             // content packs, which also fires RoR2Application.onLoad.
             BepInEx.Bootstrap.Chainloader.Start(Path.Combine(AppContext.BaseDirectory, "RockLeeMod.dll"));
             ContentManager.LoadContent();
+        }
 
+        public Host(TextWriter output)
+        {
+            this.output = output;
+            current = this;
             // The stage: a ground plane whose top is y = 0; `wall` adds more boxes.
             AddBox("Ground", new Vector3(0f, -5f, 0f), new Vector3(2000f, 10f, 2000f));
 
             var survivor = SurvivorCatalog.allSurvivorDefs.FirstOrDefault(s => s.bodyPrefab && s.bodyPrefab.name == "RockLeeBody");
             if (!survivor)
-            {
-                Print("no survivor with the body RockLeeBody");
-                return;
-            }
+                throw new InvalidOperationException("no survivor with the body RockLeeBody");
             var masterObject = new GameObject("PlayerMaster");
             var master = masterObject.AddComponent<CharacterMaster>();
             masterObject.AddComponent<PlayerCharacterMasterController>();
@@ -73,22 +89,22 @@ namespace Example
             hud.targetMaster = master;
             Print($"spawned {Language.GetString(survivor.displayNameToken)} ({survivor.bodyPrefab.name})");
             PollStates();
+        }
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
+        // One command line; a line it cannot read prints why, and the run goes on.
+        public void Run(string line)
+        {
+            try
             {
-                try
-                {
-                    Run(line);
-                }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
-                {
-                    Print($"? cannot read '{line.Trim()}': {e.Message}");
-                }
+                Do(line);
+            }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            {
+                Print($"? cannot read '{line.Trim()}': {(e is IndexOutOfRangeException ? "a value is missing or out of range" : e.Message)}");
             }
         }
 
-        private static void Run(string line)
+        private void Do(string line)
         {
             var hash = line.IndexOf('#');
             var a = (hash >= 0 ? line.Substring(0, hash) : line).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -98,22 +114,21 @@ namespace Example
             switch (a[0])
             {
                 case "enemy":
-                    var body = Spawn(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/LemurianBody"), F(1), F(2), "E");
+                    var body = Track(UnityEngine.Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/LemurianBody"), new Vector3(F(1), 0f, F(2)), Quaternion.identity).GetComponent<CharacterBody>(), "E");
+                    body.teamComponent.teamIndex = TeamIndex.Monster;
                     if (a.Length > 3)
                     {
                         body.baseMaxHealth = F(3);
                         body.levelMaxHealth = 0f;
-                        body.RecalculateStats();
-                        body.healthComponent.health = body.healthComponent.fullHealth;
                     }
+                    body.RecalculateStats();
+                    body.healthComponent.health = body.healthComponent.fullHealth;
                     Print($"{Label(body)} at {V(body.transform.position)} hp {body.healthComponent.health:0.#}");
                     break;
                 case "ai":
                     var aiMaster = UnityEngine.Object.Instantiate(MasterCatalog.FindMasterPrefab("RockLeeMonsterMaster")).GetComponent<CharacterMaster>();
                     aiMaster.teamIndex = TeamIndex.Monster;
-                    var ai = aiMaster.SpawnBody(new Vector3(F(1), 0f, F(2)), Quaternion.identity);
-                    labels[ai] = labels[ai.gameObject] = "AI" + (enemies.Count + 1);
-                    enemies.Add(ai);
+                    var ai = Track(aiMaster.SpawnBody(new Vector3(F(1), 0f, F(2)), Quaternion.identity), "AI");
                     leeBodies.Add(ai);
                     Print($"{Label(ai)} at {V(ai.transform.position)}");
                     PollStates();
@@ -135,12 +150,14 @@ namespace Example
                     Press(a[1], a[0] == "down");
                     break;
                 case "tap":
+                    // A step with the key down and one with it up, so two taps in a row are two presses.
                     Press(a[1], true);
                     Step();
                     Press(a[1], false);
+                    Step();
                     break;
                 case "wait":
-                    for (var n = Mathf.RoundToInt(F(1) / StepTime); n > 0; n--)
+                    for (var n = Mathf.RoundToInt(F(1) / 0.02f); n > 0; n--)
                         Step();
                     break;
                 case "loadout":
@@ -159,7 +176,7 @@ namespace Example
         }
 
         // Buttons go to the player's input bank each step; any other name must be a key of the key table.
-        private static void Press(string key, bool down)
+        private void Press(string key, bool down)
         {
             if (Buttons.Contains(key))
             {
@@ -174,12 +191,11 @@ namespace Example
                 throw new FormatException($"unknown key '{key}'");
         }
 
-        private static void Step()
+        private void Step()
         {
             if (lee)
             {
-                // The player's controller would fill the bank from the device; the state behind justPressed needs a
-                // push every step.
+                // As the player's controller does: each button is pushed every step, so justPressed works.
                 var bank = lee.inputBank;
                 bank.moveVector = move;
                 bank.aimDirection = aim;
@@ -195,39 +211,35 @@ namespace Example
         }
 
         // Entered states are seen by polling each machine of every Rock Lee body once a step.
-        private static void PollStates()
+        private void PollStates()
         {
             foreach (var body in leeBodies.Where(b => b))
             {
                 foreach (var machine in body.GetComponents<EntityStateMachine>())
                 {
-                    if (lastStates.TryGetValue(machine, out var last) && last == machine.state)
+                    // A machine has no state until its first step.
+                    if (machine.state == null || lastStates.TryGetValue(machine, out var last) && last == machine.state)
                         continue;
                     lastStates[machine] = machine.state;
-                    Print($"{Label(body)} {machine.customName} -> {machine.state?.GetType().Name}");
+                    Print($"{Label(body)} {machine.customName} -> {machine.state.GetType().Name}");
                 }
             }
         }
 
-        private static void Status()
+        private void Status()
         {
-            if (lee)
+            // Lee's body stays after his death, so it is always there.
+            var h = lee.healthComponent;
+            Print($"Lee pos {V(lee.transform.position)} vel {V(lee.characterMotor.velocity)} grounded {lee.characterMotor.isGrounded} hp {h.health:0.#}/{h.fullHealth:0.#}");
+            Print($"  stats damage {lee.damage:0.##} move {lee.moveSpeed:0.##} attack {lee.attackSpeed:0.##} armor {lee.armor:0.##} sprinting {lee.isSprinting}");
+            Print($"  buffs {Buffs(lee)}");
+            Print($"  states {States(lee)}");
+            foreach (var s in lee.skillLocator.allSkills)
             {
-                var h = lee.healthComponent;
-                Print($"Lee pos {V(lee.transform.position)} vel {V(lee.characterMotor.velocity)} grounded {lee.characterMotor.isGrounded} hp {h.health:0.#}/{h.fullHealth:0.#}");
-                Print($"  stats damage {lee.damage:0.##} move {lee.moveSpeed:0.##} attack {lee.attackSpeed:0.##} armor {lee.armor:0.##} sprinting {lee.isSprinting}");
-                Print($"  buffs {Buffs(lee)}");
-                Print($"  states {States(lee)}");
-                foreach (var s in lee.skillLocator.allSkills)
-                {
-                    var slot = Slots.Where(x => lee.skillLocator.GetSkill(x) == s).Select(x => x.ToString()).FirstOrDefault() ?? s.skillName;
-                    Print($"  skill {slot} {s.skillDef?.skillName} stock {s.stock}/{s.maxStock} cd {s.cooldownRemaining:0.##}");
-                }
+                var slot = Slots.Where(x => lee.skillLocator.GetSkill(x) == s).Select(x => x.ToString()).FirstOrDefault() ?? s.skillName;
+                Print($"  skill {slot} {s.skillDef?.skillName} stock {s.stock}/{s.maxStock} cd {s.cooldownRemaining:0.##}");
             }
-            else
-                Print("Lee is gone");
-            if (hud)
-                PrintHud(hud.mainContainer.transform, "  hud ");
+            PrintHud(hud.mainContainer.transform, "  hud ");
             foreach (var e in enemies)
             {
                 if (!e)
@@ -238,57 +250,53 @@ namespace Example
         }
 
         // Every element under the HUD's main container: skill icons, bars and hint texts.
-        private static void PrintHud(Transform parent, string indent)
+        private void PrintHud(Transform parent, string indent)
         {
             for (var i = 0; i < parent.childCount; i++)
             {
                 var child = parent.GetChild(i);
-                var parts = new List<string> { child.name };
+                var line = indent + child.name;
                 var icon = child.GetComponent<SkillIcon>();
                 var image = child.GetComponent<Image>();
                 var text = child.GetComponent<Text>();
                 if (icon)
-                    parts.Add($"skill {icon.targetSkill?.skillDef?.skillName ?? "-"} icon {(icon.iconImage && icon.iconImage.sprite ? icon.iconImage.sprite.name : "-")}");
-                if (image)
-                    parts.Add($"fill {image.fillAmount:0.##}");
+                    line += $" skill {icon.targetSkill?.skillDef?.skillName ?? "-"} icon {(icon.iconImage.sprite ? icon.iconImage.sprite.name : "-")}";
+                else if (image)
+                    line += $" fill {image.fillAmount:0.##}";
                 if (text)
-                    parts.Add($"'{text.text}'");
-                if (!child.gameObject.activeSelf)
-                    parts.Add("(hidden)");
-                Print(indent + string.Join(" ", parts));
+                    line += $" '{text.text}'";
+                Print(line + (child.gameObject.activeSelf ? "" : " (hidden)"));
                 PrintHud(child, indent + "  ");
             }
         }
 
-        private static string States(CharacterBody body) =>
+        private string States(CharacterBody body) =>
             string.Join(" ", body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state?.GetType().Name}"));
 
-        private static string Buffs(CharacterBody body) =>
+        private string Buffs(CharacterBody body) =>
             !buffsSeen.TryGetValue(body, out var seen) ? "-" :
             string.Join(" ", seen.Where(b => body.GetBuffCount(b) > 0).Select(b => $"{b.name}x{body.GetBuffCount(b)}").DefaultIfEmpty("-"));
 
-        private static CharacterBody Spawn(GameObject template, float x, float z, string prefix)
+        private CharacterBody Track(CharacterBody body, string prefix)
         {
-            var body = UnityEngine.Object.Instantiate(template, new Vector3(x, 0f, z), Quaternion.identity).GetComponent<CharacterBody>();
-            body.teamComponent.teamIndex = TeamIndex.Monster;
             labels[body] = labels[body.gameObject] = prefix + (enemies.Count + 1);
             enemies.Add(body);
             return body;
         }
 
-        private static void AddBox(string name, Vector3 center, Vector3 size)
+        private void AddBox(string name, Vector3 center, Vector3 size)
         {
             var box = new GameObject(name) { layer = 11 };
             box.transform.position = center;
             box.AddComponent<BoxCollider>().size = size;
         }
 
-        private static string Label(Component c) => c ? Label(c.gameObject) : c is null ? "-" : labels.GetValueOrDefault(c, "-");
+        private string Label(Component c) => c ? Label(c.gameObject) : "-";
 
-        private static string Label(GameObject go) => !go ? "-" : labels.TryGetValue(go, out var label) ? label : go.name.Replace("(Clone)", "");
+        private string Label(GameObject go) => !go ? "-" : labels.TryGetValue(go, out var label) ? label : go.name.Replace("(Clone)", "");
 
-        private static string V(Vector3 v) => $"({v.x:0.##}, {v.y:0.##}, {v.z:0.##})";
+        private string V(Vector3 v) => $"({v.x:0.##}, {v.y:0.##}, {v.z:0.##})";
 
-        private static void Print(string text) => Console.WriteLine($"[t={Time.time:0.00}] {text}");
+        private void Print(string text) => output.WriteLine($"[t={Time.time:0.00}] {text}");
     }
 }

@@ -3,9 +3,9 @@ using UnityEngine;
 
 namespace RockLeeMod.Survivors.Lee.Components
 {
-    // A ring of wind around the body: three gusts circle it at the given radius, each leaving a
-    // glow trail a third of a turn long, so the trails close into a ring. Visual only; every peer
-    // spawns its own.
+    // A ring of wind around the body: three gusts circle it at the given radius and height above
+    // its feet, each leaving a glow trail a third of a turn long, so the trails close into a ring.
+    // Visual only; every peer spawns its own.
     internal class LeeWindRing : MonoBehaviour
     {
         private const int Gusts = 3;
@@ -14,10 +14,11 @@ namespace RockLeeMod.Survivors.Lee.Components
         private readonly Transform[] gusts = new Transform[Gusts];
         private CharacterBody body;
         private float radius;
+        private float height;
         private float duration;
         private float age;
 
-        public static void Spawn(CharacterBody body, float radius, float duration)
+        public static void Spawn(CharacterBody body, float radius, float duration, float height)
         {
             if (!body)
             {
@@ -29,6 +30,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             LeeWindRing ring = host.AddComponent<LeeWindRing>();
             ring.body = body;
             ring.radius = radius;
+            ring.height = height;
             ring.duration = duration;
             // Each trail spans a third of the duration. The gusts stop at the duration and the
             // host goes once their trails have drained.
@@ -55,7 +57,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             {
                 return;
             }
-            Vector3 centre = body.corePosition;
+            Vector3 centre = body.footPosition + Vector3.up * height;
             transform.position = centre;
             for (int i = 0; i < Gusts; i++)
             {

@@ -54,12 +54,12 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             if (!ringHigh && fixedAge >= this.duration * ringHighStart)
             {
                 ringHigh = true;
-                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringHighLen);
+                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringHighLen, ringHighHeight);
             }
             if (!ringLow && fixedAge >= this.duration * ringLowStart)
             {
                 ringLow = true;
-                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringLowLen);
+                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringLowLen, ringLowHeight);
             }
             // the blasts are authority only.
             if (this.isAuthority)

@@ -64,7 +64,7 @@ public static class Engine
     {
         if (!messages.TryGetValue((type, name), out MethodInfo m))
         {
-            for (Type t = type; m == null && t.Assembly != typeof(Engine).Assembly | t.Namespace != "UnityEngine"; t = t.BaseType)
+            for (Type t = type; m == null && (t.Assembly != typeof(Engine).Assembly || t.Namespace != "UnityEngine"); t = t.BaseType)
             {
                 m = t.GetMethod(name, All | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
             }

@@ -18,7 +18,6 @@ public class Transform : Component
     public Transform GetChild(int index) => kids[index];
     public Transform Find(string path) => path.Split('/').Aggregate(this, (t, n) => t ? t.kids.FirstOrDefault(k => k.name == n) : null);
 
-    public void SetParent(Transform p) => SetParent(p, true);
     public void SetParent(Transform p, bool worldPositionStays)
     {
         Vector3 pos = position, s = lossyScale;

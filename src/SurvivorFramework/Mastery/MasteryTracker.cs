@@ -15,6 +15,7 @@ namespace SurvivorFramework.Mastery
         public List<float> seconds = new List<float>();
 
         private int activeForm;
+        private RoR2.HealthComponent health;
 
         public int totalMastery => levels.Sum();
 
@@ -37,7 +38,9 @@ namespace SurvivorFramework.Mastery
 
         private void FixedUpdate()
         {
-            if (!IsUnlocked(activeForm)) return;
+            // A dead body learns nothing.
+            if (!health) health = GetComponent<RoR2.HealthComponent>();
+            if (!IsUnlocked(activeForm) || (health && !health.alive)) return;
             seconds[activeForm] += Time.fixedDeltaTime;
             if (seconds[activeForm] < secondsPerLevel) return;
             seconds[activeForm] -= secondsPerLevel;

@@ -152,12 +152,16 @@ namespace KinematicCharacterController
             grounded = false;
         }
 
-        private bool Blocked(Vector3 position)
+        // With bodies, other characters' capsules (layer 0) block too, as the game's bodies do not
+        // pass through each other.
+        private bool Blocked(Vector3 position, bool bodies = false)
         {
             CapsuleCollider c = owner.GetComponent<CapsuleCollider>();
             float r = c ? c.radius : 0.5f, h = c ? Mathf.Max(c.height, 2f * r) : 1.8f;
             var half = new Vector3(r - Skin, h * 0.5f - Skin, r - Skin);
-            return Physics.OverlapBox(position + (c ? c.center : Vector3.zero), half, Quaternion.identity, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore).Length > 0;
+            foreach (Collider hit in Physics.OverlapBox(position + (c ? c.center : Vector3.zero), half, Quaternion.identity, RoR2.LayerIndex.world.mask | (bodies ? 1 : 0), QueryTriggerInteraction.Ignore))
+                if (hit.gameObject.layer != 0 || (hit.gameObject != owner.gameObject && hit.GetComponent<RoR2.CharacterBody>())) return true;
+            return false;
         }
 
         // Moves by delta, first lifting the body out of any world box it was put into. Each blocked axis
@@ -180,12 +184,14 @@ namespace KinematicCharacterController
 
         private Vector3 Axis(Vector3 p, Vector3 step, int axis)
         {
-            if (step.sqrMagnitude < 1e-12f || !Blocked(p + step)) return p + step;
+            // Bodies block sideways moves only, and not one that starts inside a body already.
+            bool bodies = axis != 1 && !Blocked(p, true);
+            if (step.sqrMagnitude < 1e-12f || !Blocked(p + step, bodies)) return p + step;
             float lo = 0f, hi = 1f;
             for (int i = 0; i < 8; i++)
             {
                 float m = (lo + hi) * 0.5f;
-                if (Blocked(p + step * m)) hi = m;
+                if (Blocked(p + step * m, bodies)) hi = m;
                 else lo = m;
             }
             Vector3 v = owner.velocity;
