@@ -150,9 +150,12 @@ namespace RockLeeMod.Tests
         {
             Play("wait 0.6");
             var speed = Lee.moveSpeed;
+            Get<ResourcePool>().current = 50f;
             OpenGate();
             var forms = Get<FormController>();
             Assert.Equal(1, forms.ActiveForm);
+            // The hold charged about 16 and the gate took its 10.
+            Assert.Equal(56f, Get<ResourcePool>().current, 0);
             Assert.True(Lee.HasBuff(LeeGates.gateBuffs[1]));
             Assert.Equal(speed * 1.1f, Lee.moveSpeed, 2);
             Play("tap F", "wait 0.1", "tap F", "wait 0.1");
