@@ -190,27 +190,37 @@ namespace RockLeeMod.Tests
         }
 
         [Fact]
-        public void Guard_NightGuyIsInvulnerableThroughTheDamageHook()
+        public void Guard_MorningPeacockStopsProjectilesFromTheFrontThroughTheDamageHook()
         {
             LeeConfig.UnlockAllGates.Value = true;
             try
             {
-                Play("wait 0.6", "enemy 0 6 30000", "aim 0 0 1");
-                for (var g = 0; g < 7; g++)
+                Play("wait 0.6", "aim 0 0 1");
+                for (var g = 0; g < 6; g++)
+                {
+                    Get<ResourcePool>().current = 100f;
                     OpenGate();
-                Play("down C", "wait 3.2", "up C");
-                OpenGate();
-                Assert.Equal(8, Get<FormController>().ActiveForm);
-                var events = Play("tap V", "wait 0.1");
-                Assert.Contains("Lee Body -> LeeNightMoth", events);
-                var health = Lee.healthComponent.health;
-                Lee.healthComponent.TakeDamage(new DamageInfo { damage = 500f, attacker = Enemy().gameObject, position = Lee.corePosition });
-                Assert.Equal(health, Lee.healthComponent.health);
+                }
+                var events = Play("tap V", "wait 0.3");
+                Assert.Contains("Lee Body -> LeeMorningPeacock", events);
+                Assert.Equal(0f, ShotFrom(2f));
+                Assert.True(ShotFrom(-2f) > 0f);
             }
             finally
             {
                 LeeConfig.UnlockAllGates.Value = false;
             }
+        }
+
+        // An enemy projectile hitting Lee from that far ahead (behind, when negative); the health it took.
+        private float ShotFrom(float z)
+        {
+            var shot = new GameObject("Shot");
+            shot.transform.position = Lee.corePosition + new Vector3(0f, 0f, z);
+            shot.AddComponent<RoR2.Projectile.ProjectileController>();
+            var health = Lee.healthComponent.health;
+            Lee.healthComponent.TakeDamage(new DamageInfo { damage = 20f, inflictor = shot, position = shot.transform.position });
+            return health - Lee.healthComponent.health;
         }
 
         [Fact]
