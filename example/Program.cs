@@ -234,6 +234,11 @@ namespace RockLeeMod.Example
             Print($"  stats damage {lee.damage:0.##} move {lee.moveSpeed:0.##} attack {lee.attackSpeed:0.##} armor {lee.armor:0.##} sprinting {lee.isSprinting}");
             Print($"  buffs {Buffs(lee)}");
             Print($"  states {States(lee)}");
+            // The model parts showing, and the clip last played on each animator layer.
+            var model = lee.modelLocator.modelTransform;
+            Print($"  model {string.Join(" ", model.GetComponent<CharacterModel>().baseRendererInfos.Where(r => r.renderer && r.renderer.gameObject.activeInHierarchy).Select(r => r.renderer.name))}");
+            var animator = model.GetComponent<Animator>();
+            Print($"  clips {string.Join(" ", animator.layerNames.Select((l, i) => $"[{l}]={animator.GetPlayedState(i) ?? "-"}"))}");
             foreach (var s in lee.skillLocator.allSkills)
             {
                 var slot = Slots.Where(x => lee.skillLocator.GetSkill(x) == s).Select(x => x.ToString()).FirstOrDefault() ?? s.skillName;

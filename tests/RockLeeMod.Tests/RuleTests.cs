@@ -17,7 +17,7 @@ namespace RockLeeMod.Tests
         private FormController Forms => Get<FormController>();
 
         [Fact]
-        public void GateOpening_NeedsMasteryChakraAndGateSevenHeldBeforeEight()
+        public void GateOpening_NeedsMasteryChakraAndGateSevenHeldBeforeEightWithTheGateLookFromThree()
         {
             Play("wait 0.6");
             var chakra = Get<ResourcePool>();
@@ -28,6 +28,9 @@ namespace RockLeeMod.Tests
             }
             // Gates I to III and the closed form stand at level 1: total mastery 4 of the 5 gate IV needs.
             Assert.Equal(3, Forms.ActiveForm);
+            var model = Lee.modelLocator.modelTransform.GetComponent<ChildLocator>();
+            Assert.True(model.FindChild("LeeGateBody").gameObject.activeSelf);
+            Assert.False(model.FindChild("LeeBody").gameObject.activeSelf);
             Get<MasteryTracker>().Unlock(1, 2);
             OpenGate();
             Assert.Equal(4, Forms.ActiveForm);
