@@ -140,7 +140,9 @@ namespace RockLeeMod.Tests
             var events = Play("down C", "wait 1");
             Assert.True(chakra.current - 10f - regen > 2f * regen);
             Assert.True(Get<NinjaChakra>().isCharging);
-            Play("up C");
+            Assert.Equal(1f, Get<NinjaChakraAura>().opacity);
+            Play("up C", "wait 0.1");
+            Assert.Equal(0f, Get<NinjaChakraAura>().opacity);
             Assert.Contains("Chakra", string.Join(" ", host.hud.mainContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text)));
             Assert.Contains(host.hud.mainContainer.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text.Contains("C") && t.text.Contains("charge"));
         }

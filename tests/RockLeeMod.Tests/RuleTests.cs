@@ -164,6 +164,30 @@ namespace RockLeeMod.Tests
         }
 
         [Fact]
+        public void Jumps_HoldingJumpGoesHigherAndASecondJumpWorksInTheAir()
+        {
+            float Peak(params string[] jump)
+            {
+                Play(jump);
+                var peak = Lee.transform.position.y;
+                for (var i = 0; i < 60; i++)
+                {
+                    Play("wait 0.02");
+                    peak = Mathf.Max(peak, Lee.transform.position.y);
+                }
+                Play("wait 1");
+                return peak;
+            }
+            Play("wait 0.6");
+            var tapped = Peak("tap jump");
+            Assert.True(Peak("down jump", "wait 0.5", "up jump") > tapped + 1f);
+            Play("tap jump", "wait 0.4");
+            var falling = Lee.characterMotor.velocity.y;
+            Play("tap jump");
+            Assert.True(Lee.characterMotor.velocity.y > falling + 10f);
+        }
+
+        [Fact]
         public void Dodge_FlipsByTheMoveInputAndBackWithNone()
         {
             var animator = Lee.modelLocator.modelTransform.GetComponent<Animator>();
