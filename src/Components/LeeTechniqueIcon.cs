@@ -58,7 +58,7 @@ namespace RockLeeMod.Survivors.Lee.Components
 
         private void Update()
         {
-            GameObject target = hud ? hud.targetBodyObject : null;
+            GameObject target = hud.targetBodyObject;
             if (target != bodyObject)
             {
                 bodyObject = target;

@@ -20,10 +20,6 @@ namespace RockLeeMod.Survivors.Lee.Components
 
         public static void Spawn(CharacterBody body, float radius, float duration, float height)
         {
-            if (!body)
-            {
-                return;
-            }
             // The host is not parented to the body, so the ring stays level while the model spins;
             // Place moves it to the body each frame.
             GameObject host = new GameObject("LeeWindRing");
@@ -42,7 +38,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                 LeeTechFx.Trail(ring.gusts[i], trail, 0.5f, Head, Tail);
             }
             ring.Place();
-            // No streak from the spawn point on the first frame
+            // The trails start at the ring, not as a streak from where the gusts were made.
             foreach (Transform g in ring.gusts)
             {
                 g.GetComponentInChildren<TrailRenderer>().Clear();
@@ -51,6 +47,7 @@ namespace RockLeeMod.Survivors.Lee.Components
         }
 
         // Each gust makes one full turn over the duration, a third of a turn apart from the next.
+        // The body may be gone before the ring is, which then stays where it was.
         private void Place()
         {
             if (!body)

@@ -1,4 +1,4 @@
-// Stand-in for the BepInEx mod loader: the plug-in base class and attributes, its loader entry and the log source.
+// Stand-in for the BepInEx mod loader: the plug-in base class and attribute, its loader entry and the log source.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,18 +16,6 @@ namespace BepInEx
         public readonly Version Version;
 
         public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
-    {
-        [Flags]
-        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-
-        public readonly string DependencyGUID;
-        public readonly DependencyFlags Flags;
-
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
     }
 
     public class PluginInfo
@@ -75,20 +63,11 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    [Flags]
-    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
-
     public class ManualLogSource
     {
-        public readonly string SourceName;
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        private readonly string sourceName;
+        public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
 
-        public void Log(LogLevel level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-        public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
-        public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
+        public void LogWarning(object data) => Console.WriteLine($"[Warning:{sourceName,10}] {data}");
     }
 }

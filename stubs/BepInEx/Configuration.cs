@@ -17,7 +17,7 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
+        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = configPath;
             owner = ownerMetadata;
@@ -39,12 +39,10 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
 
-        // A key bound again gives the same entry; a value found in the file replaces the default.
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
+        // A value found in the file replaces the default.
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            var existing = entries.FirstOrDefault(e => e.Section == section && e.Key == key);
-            if (existing != null) return (ConfigEntry<T>)existing;
-            var entry = new ConfigEntry<T>(defaultValue) { ConfigFile = this, Section = section, Key = key, Description = configDescription ?? new ConfigDescription("") };
+            var entry = new ConfigEntry<T>(defaultValue) { ConfigFile = this, Section = section, Key = key, Description = configDescription };
             entries.Add(entry);
             if (fileValues.TryGetValue(section + "\n" + key, out var text))
             {
@@ -59,7 +57,7 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var lines = new List<string>();
-            if (owner != null) lines.Add($"## Settings file was created by plugin {owner.Name} v{owner.Version}\n## Plugin GUID: {owner.GUID}\n");
+            lines.Add($"## Settings file was created by plugin {owner.Name} v{owner.Version}\n## Plugin GUID: {owner.GUID}\n");
             foreach (var group in entries.GroupBy(e => e.Section).OrderBy(g => g.Key))
             {
                 lines.Add($"[{group.Key}]\n");
@@ -87,7 +85,7 @@ namespace BepInEx.Configuration
         public readonly string Description;
         public readonly AcceptableValueBase AcceptableValues;
 
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags) { Description = description; AcceptableValues = acceptableValues; }
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { Description = description; AcceptableValues = acceptableValues; }
     }
 
     public abstract class ConfigEntryBase

@@ -8,7 +8,6 @@ namespace R2API
         public class StatHookEventArgs
         {
             public float damageMultAdd, moveSpeedMultAdd, attackSpeedMultAdd, moveSpeedReductionMultAdd;
-            public float armorAdd, baseDamageAdd, baseMoveSpeedAdd, regenMultAdd;
         }
 
         public static event StatHookEventHandler GetStatCoefficients;

@@ -13,7 +13,5 @@ public class ChildLocator : MonoBehaviour
 
     public NameTransformPair[] transformPairs = new NameTransformPair[0];
 
-    public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
     public Transform FindChild(string childName) => Array.Find(transformPairs, p => p.name == childName).transform;
-    public GameObject FindChildGameObject(string childName) => FindChild(childName)?.gameObject;
 }

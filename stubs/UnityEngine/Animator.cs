@@ -18,9 +18,8 @@ public class Animator : Behaviour
     public void SetBool(string name, bool value) => values[name] = value ? 1f : 0f;
 
     // A layer of -1 stands for the first layer, where the engine looks the state up first.
-    public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => played[Math.Max(layer, 0)] = stateName;
-    public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateName, layer);
-    public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
+    public void Play(string stateName, int layer) => played[Math.Max(layer, 0)] = stateName;
+    public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer, float fixedTimeOffset = 0f) => Play(stateName, layer);
 
     // Stand-in extra: the state last played on a layer, null if none.
     public string GetPlayedState(int layer) => played.TryGetValue(layer, out string s) ? s : null;

@@ -24,11 +24,6 @@ public class AssetBundle : Object
 
     public static AssetBundle LoadFromFile(string path)
     {
-        if (!File.Exists(path))
-        {
-            Debug.LogError("Unable to open archive file: " + path);
-            return null;
-        }
         var bundle = new AssetBundle { m_Name = Path.GetFileName(path) };
         GameObject root = null;
         foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()).Where(l => l.Length > 0 && l[0] != '#'))
@@ -42,7 +37,7 @@ public class AssetBundle : Object
                 bundle.assets.Add(tex);
                 if (kind == "sprite")
                 {
-                    bundle.assets.Add(new Sprite { m_Name = name, texture = tex });
+                    bundle.assets.Add(new Sprite { m_Name = name });
                 }
             }
             else if (kind == "material")
@@ -100,6 +95,5 @@ public class AssetBundle : Object
     private static float[] Numbers(string s) => s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 
     // One name may hold several assets (a sprite and its texture); the first of the asked type is given.
-    public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-    public Object LoadAsset(string name, Type type) => assets.FirstOrDefault(a => type.IsInstanceOfType(a) && a.name.Equals(name, StringComparison.OrdinalIgnoreCase));
+    public T LoadAsset<T>(string name) where T : Object => assets.OfType<T>().FirstOrDefault(a => a.name.Equals(name, StringComparison.OrdinalIgnoreCase));
 }

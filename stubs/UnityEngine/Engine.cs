@@ -22,14 +22,6 @@ public static class Engine
     // Prefabs live under this inactive object, so nothing on them runs.
     public static Transform PrefabRoot => prefabRoot ??= new GameObject("PrefabRoot") { self = false }.transform;
 
-    public static void Advance(float seconds)
-    {
-        for (int i = Mathf.RoundToInt(seconds / 0.02f); i > 0; i--)
-        {
-            Step();
-        }
-    }
-
     // One fixed step: Start where due, FixedUpdate, Update and LateUpdate, then the destroys that are due.
     public static void Step()
     {
@@ -106,7 +98,7 @@ public static class Engine
         {
             if (c is Behaviour b && b.awoken)
             {
-                if (b.m_Enabled && c.go.activeInHierarchy)
+                if (c.go.activeInHierarchy)
                 {
                     b.Send("OnDisable");
                 }
@@ -118,22 +110,9 @@ public static class Engine
     }
 
     // As the engine's serialization: new instances get the public and [SerializeField] fields, references into the clone remapped.
-    internal static Object Clone(Object original, Transform parent, bool stays, Vector3? position, Quaternion rotation)
+    internal static GameObject Clone(GameObject og, Transform parent, Vector3? position, Quaternion rotation)
     {
         var map = new Dictionary<Object, Object>();
-        if (original is Component oc)
-        {
-            var root = (GameObject)Clone(oc.go, parent, stays, position, rotation);
-            return root.comps[oc.go.comps.IndexOf(oc)];
-        }
-        if (!(original is GameObject og))
-        {
-            var copy = (Object)New(original.GetType());
-            map[original] = copy;
-            CopyFields(original, copy, map, 0);
-            copy.m_Name = original.m_Name + "(Clone)";
-            return copy;
-        }
         GameObject clone = Build(og, map);
         foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
         {
@@ -142,7 +121,7 @@ public static class Engine
         clone.m_Name = og.m_Name + "(Clone)";
         Transform ct = clone.transform;
         ct.Place(parent);
-        if (position.HasValue || !parent || stays)
+        if (position.HasValue || !parent)
         {
             ct.position = position ?? og.transform.position;
             ct.rotation = position.HasValue ? rotation : og.transform.rotation;

@@ -5,24 +5,23 @@ namespace UnityEngine;
 
 public static class Input
 {
-    private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
+    private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>();
 
-    // The host's side: a change shows as GetKeyDown or GetKeyUp during the next step.
+    // The host's side: a press shows as GetKeyDown during the next step.
     public static void SetKey(KeyCode key, bool down)
     {
-        if (down ? held.Add(key) : held.Remove(key))
+        if (!down)
         {
-            (down ? pressed : released).Add(key);
+            held.Remove(key);
+        }
+        else if (held.Add(key))
+        {
+            pressed.Add(key);
         }
     }
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => released.Contains(key);
-    internal static void EndStep()
-    {
-        pressed.Clear();
-        released.Clear();
-    }
+    internal static void EndStep() => pressed.Clear();
 }
 
 public enum KeyCode

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: vectors, quaternions, colours, curves and the math helpers, as the engine defines them.
 using System;
-using System.Globalization;
 using F = System.MathF;
 
 namespace UnityEngine;
@@ -75,13 +74,11 @@ public struct Vector3
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-    public static Vector3 operator *(float d, Vector3 a) => a * d;
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     public override bool Equals(object o) => o is Vector3 v && v == this;
     public override int GetHashCode() => (x, y, z).GetHashCode();
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
 }
 
 [Serializable]
@@ -100,7 +97,6 @@ public struct Quaternion
     // The engine turns about z first, then x, then y.
     public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
     public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
     // Yaw and pitch turn forward onto the direction; a roll about it then brings up as near the given up as it goes.
     public static Quaternion LookRotation(Vector3 forward, Vector3 up)
     {
@@ -112,21 +108,6 @@ public struct Quaternion
     }
     public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        float d = Dot(a, b), sign = d < 0f ? -1f : 1f, wa = 1f - t, wb = t * sign;
-        d = F.Abs(d);
-        if (d < 0.9995f)
-        {
-            float th = F.Acos(d), s = F.Sin(th);
-            wa = F.Sin((1f - t) * th) / s;
-            wb = F.Sin(t * th) / s * sign;
-        }
-        var q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-        float n = F.Sqrt(Dot(q, q));
-        return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
-    }
     public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
         a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
         a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
@@ -157,7 +138,6 @@ public static class Mathf
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float MoveTowards(float cur, float target, float maxDelta) => F.Abs(target - cur) <= maxDelta ? target : cur + (target > cur ? maxDelta : -maxDelta);
     public static float Repeat(float t, float length) => Clamp(t - F.Floor(t / length) * length, 0f, length);
-    public static float Round(float f) => F.Round(f);
     public static int FloorToInt(float f) => (int)F.Floor(f);
     public static int RoundToInt(float f) => (int)F.Round(f);
 }
@@ -173,7 +153,6 @@ public struct Color
         t = Mathf.Clamp01(t);
         return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
     }
-    public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
 }
 
 public struct Ray
@@ -187,7 +166,6 @@ public static class Random
 {
     private static readonly System.Random rng = new System.Random(1);
     public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
-    public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
 }
 
 [Serializable]

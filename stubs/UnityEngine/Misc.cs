@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public class Image : MonoBehaviour
     {
         public Sprite sprite;
-        public Color color = Color.white;
         public float fillAmount = 1f;
     }
 
@@ -25,10 +24,6 @@ namespace UnityEngine.Networking
     public static class NetworkServer
     {
         public static bool active => true;
-    }
-
-    public class NetworkIdentity : MonoBehaviour
-    {
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Object, GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject, Debug.
+// Stand-in for the Unity engine: Object, GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject, Time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +26,6 @@ public class Object
         get => this is Component c ? c.go?.m_Name : m_Name;
         set { if (this is Component c) c.go.m_Name = value; else m_Name = value; }
     }
-    public override string ToString() => name + " (" + GetType().FullName + ")";
 
     // A destroyed object compares equal to null and tests false, as in the engine.
     public static implicit operator bool(Object o) => o is object && !o.destroyed;
@@ -50,9 +49,9 @@ public class Object
     // Live scene objects only: prefabs sit under the inactive PrefabRoot.
     public static T[] FindObjectsOfType<T>() where T : Object => Engine.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps.Prepend<Object>(g)).OfType<T>().ToArray();
 
-    public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, default);
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null, default);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object => (T)Engine.Clone(original, parent, false, position, rotation);
+    public static GameObject Instantiate(GameObject original) => Engine.Clone(original, null, null, default);
+    public static GameObject Instantiate(GameObject original, Transform parent) => Engine.Clone(original, parent, null, default);
+    public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, position, rotation);
 }
 
 public sealed class GameObject : Object
@@ -62,7 +61,7 @@ public sealed class GameObject : Object
     public int layer;
     public Transform transform { get; }
 
-    public GameObject(string name = "New Game Object")
+    public GameObject(string name)
     {
         m_Name = name;
         comps.Add(transform = new Transform { go = this });
@@ -113,7 +112,7 @@ public sealed class GameObject : Object
     public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
     public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
     public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
-    public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+    public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(transform, includeInactive).SelectMany(g => g.comps.OfType<T>()).ToArray();
     private static IEnumerable<GameObject> Tree(Transform t, bool includeInactive) => includeInactive || t.go.activeAsAsset
         ? t.kids.ToArray().SelectMany(k => Tree(k, includeInactive)).Prepend(t.go) : Enumerable.Empty<GameObject>();
@@ -130,30 +129,17 @@ public class Component : Object
     internal virtual void Activate(bool on) { }
     public T GetComponent<T>() => go.GetComponent<T>();
     public T[] GetComponents<T>() => go.GetComponents<T>();
-    public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
+    public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 }
 
 public class Behaviour : Component
 {
-    [SerializeField] internal bool m_Enabled = true;
     internal bool awoken, started;
 
-    public bool enabled
-    {
-        get => m_Enabled;
-        set
-        {
-            bool was = m_Enabled;
-            m_Enabled = value;
-            if (was != value && awoken && go.activeInHierarchy)
-            {
-                Send(value ? "OnEnable" : "OnDisable");
-            }
-        }
-    }
-    internal bool runs => !destroyed && m_Enabled && awoken && go.activeInHierarchy;
+    // No caller turns a behaviour off, so one runs while its object is active.
+    internal bool runs => !destroyed && awoken && go.activeInHierarchy;
 
     // Awake runs once, when the object is first active; OnEnable and OnDisable follow activation.
     internal override void Activate(bool on)
@@ -163,7 +149,7 @@ public class Behaviour : Component
             awoken = true;
             Send("Awake");
         }
-        if (awoken && m_Enabled && !destroyed)
+        if (awoken && !destroyed)
         {
             Send(on ? "OnEnable" : "OnDisable");
         }
@@ -178,7 +164,7 @@ public class Behaviour : Component
         catch (TargetInvocationException e)
         {
             // The engine logs a failing message and goes on with the others.
-            Debug.LogException(e.InnerException);
+            Console.Error.WriteLine("Exception: " + e.InnerException);
         }
     }
 }
@@ -189,22 +175,13 @@ public class MonoBehaviour : Behaviour
 
 public class ScriptableObject : Object
 {
-    public static ScriptableObject CreateInstance(Type type)
+    public static T CreateInstance<T>() where T : ScriptableObject
     {
-        var o = (ScriptableObject)Activator.CreateInstance(type, true);
-        Engine.Message(type, "Awake")?.Invoke(o, null);
-        Engine.Message(type, "OnEnable")?.Invoke(o, null);
+        var o = (T)Activator.CreateInstance(typeof(T), true);
+        Engine.Message(typeof(T), "Awake")?.Invoke(o, null);
+        Engine.Message(typeof(T), "OnEnable")?.Invoke(o, null);
         return o;
     }
-    public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-}
-
-public static class Debug
-{
-    public static void Log(object message) => Console.Error.WriteLine(message);
-    public static void LogWarning(object message) => Log("Warning: " + message);
-    public static void LogError(object message) => Log("Error: " + message);
-    public static void LogException(Exception e) => Log("Exception: " + e);
 }
 
 public static class Time

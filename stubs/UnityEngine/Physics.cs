@@ -12,7 +12,6 @@ public struct LayerMask
 {
     public int value;
     public static implicit operator int(LayerMask m) => m.value;
-    public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 }
 
 public struct RaycastHit
@@ -20,14 +19,12 @@ public struct RaycastHit
     public Vector3 point, normal;
     public float distance;
     public Collider collider;
-    public Transform transform => collider ? collider.transform : null;
 }
 
 // Character motors move the bodies; a rigid body only holds its settings.
 public class Rigidbody : Component
 {
     public float mass = 1f;
-    public Vector3 velocity;
     public bool isKinematic;
 }
 
@@ -56,10 +53,10 @@ internal struct Box
 
 public class Collider : Component
 {
-    public bool enabled = true, isTrigger;
+    public bool enabled = true;
     protected Collider() { Physics.all.Add(this); }
 
-    // Spheres and capsules are a segment grown by a radius; boxes are not.
+    // Capsules are a segment grown by a radius; boxes are not.
     internal virtual bool Core(out Vector3 a, out Vector3 b, out float r) { a = b = default; r = 0f; return false; }
 
     // As in the engine, a point inside gives itself.
@@ -73,18 +70,6 @@ public class Collider : Component
     {
         Vector3 s = transform.lossyScale;
         return new[] { 0, 1, 2 }.Where(i => i != skip).Max(i => Mathf.Abs(s[i]));
-    }
-}
-
-public class SphereCollider : Collider
-{
-    public Vector3 center;
-    public float radius = 0.5f;
-    internal override bool Core(out Vector3 a, out Vector3 b, out float r)
-    {
-        a = b = transform.TransformPoint(center);
-        r = radius * Widest(-1);
-        return true;
     }
 }
 
@@ -106,27 +91,23 @@ public class CapsuleCollider : Collider
 
 public class BoxCollider : Collider
 {
-    public Vector3 center, size = Vector3.one;
-    internal Box box => new Box { c = transform.TransformPoint(center), r = transform.rotation, h = Vector3.Scale(size, transform.lossyScale) / 2f };
+    public Vector3 size = Vector3.one;
+    internal Box box => new Box { c = transform.position, r = transform.rotation, h = Vector3.Scale(size, transform.lossyScale) / 2f };
     public override Vector3 ClosestPoint(Vector3 p) => box.Closest(p);
 }
 
 public static class Physics
 {
-    public const int DefaultRaycastLayers = ~4, AllLayers = -1;
-    private const float Far = float.PositiveInfinity;
-    private const QueryTriggerInteraction Global = QueryTriggerInteraction.UseGlobal;
-    public static bool queriesHitTriggers = true;
     internal static readonly List<Collider> all = new List<Collider>();
 
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Far, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = Global) => SphereCast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, q);
+    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) => SphereCast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, q);
 
     // Sphere tracing: the sphere steps by its distance to each collider. One it overlaps at the start is not hit.
-    public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Far, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = Global)
+    public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
     {
         var hits = new List<RaycastHit>();
         direction = direction.normalized;
-        foreach (Collider c in Live(layerMask, q))
+        foreach (Collider c in Live(layerMask))
         {
             float t = 0f, d;
             for (int i = 0; i < 100 && t <= maxDistance; i++, t += d)
@@ -148,21 +129,19 @@ public static class Physics
         return hitInfo.collider;
     }
 
-    public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = Global) => OverlapSphere(position, radius, layerMask, q).Length > 0;
-    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = Global) => OverlapCapsule(position, position, radius, layerMask, q);
-    public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = Global)
-        => Live(layerMask, q).Where(c => Near(c.ClosestPoint, point0, point1, out _) <= radius).ToArray();
-    public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction q = Global)
+    public static bool CheckSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q) => OverlapSphere(position, radius, layerMask, q).Length > 0;
+    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q) => Live(layerMask).Where(c => (position - c.ClosestPoint(position)).magnitude <= radius).ToArray();
+    public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction q)
     {
         var box = new Box { c = center, r = orientation, h = halfExtents };
-        return Live(layerMask, q).Where(c => c is BoxCollider b ? box.Overlaps(b.box) : c.Core(out Vector3 p0, out Vector3 p1, out float r) && Near(box.Closest, p0, p1, out _) <= r).ToArray();
+        return Live(layerMask).Where(c => c is BoxCollider b ? box.Overlaps(b.box) : c.Core(out Vector3 p0, out Vector3 p1, out float r) && Near(box.Closest, p0, p1, out _) <= r).ToArray();
     }
 
-    private static Collider[] Live(int layerMask, QueryTriggerInteraction q)
+    // No collider here is a trigger, so the trigger rule of a query changes nothing.
+    private static Collider[] Live(int layerMask)
     {
         all.RemoveAll(c => c.destroyed);
-        bool triggers = q == QueryTriggerInteraction.Collide || q == Global && queriesHitTriggers;
-        return all.Where(c => c.enabled && c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)).ToArray();
+        return all.Where(c => c.enabled && c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0).ToArray();
     }
 
     // The distance from a shape (its closest-point function) to segment a-b; convex along it, so a ternary search.

@@ -6,10 +6,10 @@ using UnityEngine.Rendering;
 namespace UnityEngine;
 
 public enum TextureFormat { RGBA32 = 4 }
-public enum TextureWrapMode { Repeat, Clamp }
-public enum LineAlignment { View, TransformZ }
+public enum TextureWrapMode { Clamp = 1 }
+public enum LineAlignment { View }
 public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-public enum ParticleSystemSimulationSpace { Local, World }
+public enum ParticleSystemSimulationSpace { World = 1 }
 public enum ParticleSystemShapeType { Sphere = 0, Cone = 4 }
 
 public class Shader : Object
@@ -35,10 +35,7 @@ public class Texture2D : Texture
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 }
 
-public class Sprite : Object
-{
-    public Texture2D texture;
-}
+public class Sprite : Object { }
 
 // Colours keyed by Shader.PropertyToID, as a renderer's per-object overrides.
 [Serializable]
@@ -58,7 +55,7 @@ public class Material : Object
 
 public class Renderer : Component
 {
-    public bool enabled = true, receiveShadows = true;
+    public bool receiveShadows = true;
     public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
     public Material sharedMaterial;
     [SerializeField] private MaterialPropertyBlock block = new MaterialPropertyBlock();
@@ -67,7 +64,6 @@ public class Renderer : Component
     public void SetPropertyBlock(MaterialPropertyBlock properties) => block.values = new Dictionary<int, Color>(properties.values);
 }
 
-public class MeshRenderer : Renderer { }
 public class SkinnedMeshRenderer : Renderer { }
 public class ParticleSystemRenderer : Renderer { }
 
@@ -118,7 +114,7 @@ public class ParticleSystem : Component
     }
 
     [Serializable]
-    public class EmissionModule { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
+    public class EmissionModule { public MinMaxCurve rateOverTime = 10f; }
 
     [Serializable]
     public class ShapeModule { public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f; }
@@ -157,9 +153,10 @@ public class ParticleSystem : Component
             ps.playedAt = Time.time;
         }
     }
-    public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+    // Every caller stops the children too.
+    public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
     {
-        foreach (ParticleSystem ps in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
+        foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true))
         {
             ps.playing = false;
         }

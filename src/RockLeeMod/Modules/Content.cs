@@ -30,11 +30,9 @@ namespace RockLeeMod.Modules
         }
 
         // EffectManager only spawns prefabs that the effect catalogue holds.
-        public static EffectDef CreateAndAddEffectDef(GameObject effectPrefab)
+        public static void CreateAndAddEffectDef(GameObject effectPrefab)
         {
-            EffectDef effectDef = new EffectDef(effectPrefab);
-            contentPack.effectDefs.Add(new[] { effectDef });
-            return effectDef;
+            contentPack.effectDefs.Add(new[] { new EffectDef(effectPrefab) });
         }
     }
 

@@ -31,14 +31,6 @@ namespace RockLeeMod.Modules
             body.levelRegen = bodyInfo.regenGrowth;
             body.baseDamage = bodyInfo.damage;
             body.levelDamage = bodyInfo.damageGrowth;
-            // The game's survivors gain about 30% of their base health and 20% of their base
-            // damage and regen per level.
-            if (bodyInfo.autoCalculateLevelStats)
-            {
-                body.levelMaxHealth = Mathf.Round(bodyInfo.maxHealth * 0.3f);
-                body.levelRegen = bodyInfo.healthRegen * 0.2f;
-                body.levelDamage = bodyInfo.damage * 0.2f;
-            }
             body.baseMoveSpeed = bodyInfo.moveSpeed;
             body.baseArmor = bodyInfo.armor;
             body.baseJumpCount = bodyInfo.jumpCount;
@@ -51,8 +43,7 @@ namespace RockLeeMod.Modules
         internal static GameObject SetupModel(GameObject bodyPrefab, GameObject modelPrefab)
         {
             ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
-            if (modelLocator.modelTransform)
-                Object.Destroy(modelLocator.modelTransform.gameObject);
+            Object.Destroy(modelLocator.modelTransform.gameObject);
 
             GameObject model = Object.Instantiate(modelPrefab, modelLocator.modelBaseTransform);
             model.name = modelPrefab.name;
@@ -113,22 +104,20 @@ namespace RockLeeMod.Modules
         }
 
         // The main machine is the one that dies and is stunned; the others only go idle then.
-        public static EntityStateMachine AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
+        public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
         {
             EntityStateMachine machine = AddMachine(bodyPrefab, machineName, mainStateType, initialStateType);
             bodyPrefab.GetComponent<CharacterDeathBehavior>().deathStateMachine = machine;
             bodyPrefab.GetComponent<SetStateOnHurt>().targetStateMachine = machine;
-            return machine;
         }
 
-        public static EntityStateMachine AddEntityStateMachine(GameObject bodyPrefab, string machineName)
+        public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName)
         {
             EntityStateMachine machine = AddMachine(bodyPrefab, machineName, typeof(Idle), typeof(Idle));
             CharacterDeathBehavior deathBehavior = bodyPrefab.GetComponent<CharacterDeathBehavior>();
             deathBehavior.idleStateMachine = deathBehavior.idleStateMachine.Append(machine).ToArray();
             SetStateOnHurt setStateOnHurt = bodyPrefab.GetComponent<SetStateOnHurt>();
             setStateOnHurt.idleStateMachine = setStateOnHurt.idleStateMachine.Append(machine).ToArray();
-            return machine;
         }
 
         private static EntityStateMachine AddMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
@@ -143,22 +132,20 @@ namespace RockLeeMod.Modules
         }
 
         // Each named child's transform is a hit box's volume; melee states find the group by name.
-        public static HitBoxGroup SetupHitBoxGroup(GameObject model, string groupName, params string[] hitboxChildNames)
+        public static void SetupHitBoxGroup(GameObject model, string groupName, params string[] hitboxChildNames)
         {
             ChildLocator childLocator = model.GetComponent<ChildLocator>();
             HitBoxGroup hitBoxGroup = model.AddComponent<HitBoxGroup>();
             hitBoxGroup.groupName = groupName;
             hitBoxGroup.hitBoxes = hitboxChildNames.Select(childName => childLocator.FindChild(childName).gameObject.AddComponent<HitBox>()).ToArray();
-            return hitBoxGroup;
         }
 
         // The game's masters are named like "MercMonsterMaster"; the clone keeps its AI.
-        public static GameObject CloneDopplegangerMaster(GameObject bodyPrefab, string masterName, string masterToCopy)
+        public static void CloneDopplegangerMaster(GameObject bodyPrefab, string masterName, string masterToCopy)
         {
             GameObject masterPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/" + masterToCopy + "MonsterMaster"), masterName, true);
             masterPrefab.GetComponent<CharacterMaster>().bodyPrefab = bodyPrefab;
             Content.contentPack.masterPrefabs.Add(new[] { masterPrefab });
-            return masterPrefab;
         }
     }
 }

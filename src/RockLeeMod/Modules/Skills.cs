@@ -14,9 +14,9 @@ namespace RockLeeMod.Modules
                 Object.Destroy(skill);
         }
 
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject prefab, SkillSlot skillSlot, bool hidden = false)
+        public static void CreateGenericSkillWithSkillFamily(GameObject prefab, SkillSlot skillSlot)
         {
-            GenericSkill skill = AddGenericSkill(prefab, skillSlot.ToString(), hidden);
+            GenericSkill skill = AddGenericSkill(prefab, skillSlot.ToString(), false);
             SkillLocator skillLocator = prefab.GetComponent<SkillLocator>();
             switch (skillSlot)
             {
@@ -25,11 +25,10 @@ namespace RockLeeMod.Modules
                 case SkillSlot.Utility: skillLocator.utility = skill; break;
                 case SkillSlot.Special: skillLocator.special = skill; break;
             }
-            return skill;
         }
 
         // A named skill fills no SkillLocator slot; its owner finds it by skillName and drives it.
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject prefab, string familyName, bool hidden = false)
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject prefab, string familyName, bool hidden)
         {
             GenericSkill skill = AddGenericSkill(prefab, familyName, hidden);
             skill.skillName = familyName;

@@ -5,10 +5,9 @@ using UnityEngine;
 
 namespace SurvivorFramework.Forms
 {
-    // Single: only the active form is in effect. Stacking: forms 1..active are all in effect.
+    // Stacking: forms 1..active are all in effect. It is the only mode asked for.
     public enum FormMode
     {
-        Single,
         Stacking,
     }
 
@@ -32,12 +31,12 @@ namespace SurvivorFramework.Forms
     // the forms in effect, and puts the lockout on after they close.
     public class FormController : MonoBehaviour
     {
-        public FormMode mode = FormMode.Single;
+        public FormMode mode;
         public BuffDef lockoutBuff;
         public Func<int, float, float> lockoutDuration;   // (peak form, seconds held) -> seconds
         // Index 0 is the base entry, "no form". It is filled here rather than in Awake so that a
         // component that runs its Awake first still finds it.
-        public List<FormDef> forms = new List<FormDef> { new FormDef { id = "None", displayName = "None", color = Color.white } };
+        public List<FormDef> forms = new List<FormDef> { new FormDef() };
 
         public int ActiveForm { get; private set; }
         public event Action<int, int> onFormChanged;
@@ -52,30 +51,27 @@ namespace SurvivorFramework.Forms
         {
             R2API.RecalculateStatsAPI.GetStatCoefficients += (sender, args) =>
             {
-                var f = sender ? sender.GetComponent<FormController>() : null;
-                if (!f || f.ActiveForm <= 0) return;
-                for (int i = f.First; i <= f.ActiveForm; i++)
+                var f = sender.GetComponent<FormController>();
+                if (!f) return;
+                for (int i = 1; i <= f.ActiveForm; i++)
                 {
                     var d = f.forms[i];
-                    args.damageMultAdd += d.damage != null ? d.damage() : 0f;
-                    args.moveSpeedMultAdd += d.speed != null ? d.speed() : 0f;
-                    args.attackSpeedMultAdd += d.attackSpeed != null ? d.attackSpeed() : 0f;
+                    args.damageMultAdd += d.damage();
+                    args.moveSpeedMultAdd += d.speed();
+                    args.attackSpeedMultAdd += d.attackSpeed();
                 }
             };
         }
 
-        // The lowest form in effect while one is active.
-        private int First => mode == FormMode.Stacking ? 1 : ActiveForm;
+        private void Awake() => body = GetComponent<CharacterBody>();
 
-        private CharacterBody Body => body ? body : body = GetComponent<CharacterBody>();
+        // True while the lockout buff is on; the form input opens nothing then.
+        public bool Locked => body.HasBuff(lockoutBuff);
 
-        // True while the lockout buff is on; nothing opens then.
-        public bool Locked => lockoutBuff && Body && Body.HasBuff(lockoutBuff);
-
+        // The form input checks the range and the lockout before it asks for a form.
         public void Request(int form)
         {
-            if (form < 0 || form >= forms.Count || form == ActiveForm) return;
-            if (form > 0 && Locked) return;
+            if (form == ActiveForm) return;
             int from = ActiveForm;
             if (from == 0)
             {
@@ -84,39 +80,36 @@ namespace SurvivorFramework.Forms
             }
             ActiveForm = form;
             peak = Mathf.Max(peak, form);
-            if (Body)
+            // Closing after a form was open puts the lockout on, timed by the peak form and the
+            // seconds since the first one opened.
+            if (form == 0)
             {
-                // Closing after a form was open puts the lockout on, timed by the peak form and
-                // the seconds since the first one opened.
-                if (form == 0 && lockoutBuff && lockoutDuration != null)
-                {
-                    float secs = lockoutDuration(peak, Time.time - openedAt);
-                    if (secs > 0f) Body.AddTimedBuff(lockoutBuff, secs);
-                }
-                for (int i = 1; i < forms.Count; i++)
-                {
-                    var buff = forms[i].buff;
-                    bool on = form > 0 && i >= First && i <= form;
-                    if (!buff || on == Body.HasBuff(buff)) continue;
-                    if (on) Body.AddBuff(buff);
-                    else Body.RemoveBuff(buff);
-                }
-                Body.RecalculateStats();
+                float secs = lockoutDuration(peak, Time.time - openedAt);
+                if (secs > 0f) body.AddTimedBuff(lockoutBuff, secs);
             }
+            for (int i = 1; i < forms.Count; i++)
+            {
+                var buff = forms[i].buff;
+                bool on = i <= form;
+                if (on == body.HasBuff(buff)) continue;
+                if (on) body.AddBuff(buff);
+                else body.RemoveBuff(buff);
+            }
+            body.RecalculateStats();
             onFormChanged?.Invoke(from, form);
         }
 
         private void FixedUpdate()
         {
-            var hc = Body ? Body.healthComponent : null;
-            if (ActiveForm <= 0 || !hc || !hc.alive) return;
+            var hc = body.healthComponent;
+            if (ActiveForm <= 0 || !hc.alive) return;
             // Each form drains its share of max health per second. Only the shares of forms whose
             // cost can kill may take the last point; the others stop at 1 HP.
             float safe = 0f, lethal = 0f;
-            for (int i = First; i <= ActiveForm; i++)
+            for (int i = 1; i <= ActiveForm; i++)
             {
                 var d = forms[i];
-                float cost = (d.healthDrainPerSecond != null ? d.healthDrainPerSecond() : 0f) * hc.fullHealth * Time.fixedDeltaTime;
+                float cost = d.healthDrainPerSecond() * hc.fullHealth * Time.fixedDeltaTime;
                 if (d.healthCostCanKill) lethal += cost;
                 else safe += cost;
             }
@@ -131,7 +124,7 @@ namespace SurvivorFramework.Forms
             hc.TakeDamage(new DamageInfo
             {
                 damage = lethal,
-                position = Body.corePosition,
+                position = body.corePosition,
                 procCoefficient = 0f,
                 damageType = DamageType.BypassArmor | DamageType.BypassBlock,
             });

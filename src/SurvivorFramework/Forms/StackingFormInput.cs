@@ -9,9 +9,9 @@ namespace SurvivorFramework.Forms
     {
         public Func<bool> keyHeld;
         public Func<int, bool> isUnlocked;
-        public float openHoldSeconds = 0.5f;
+        public float openHoldSeconds;
         // Plain value: the second tap must end within 0.35 s of the first.
-        public float doubleTapSeconds = 0.35f;
+        private const float DoubleTapSeconds = 0.35f;
         public event Action<int> onRequested;
 
         // True while the key is held toward an opening that has not happened yet.
@@ -22,19 +22,20 @@ namespace SurvivorFramework.Forms
         private float lastTap = -1f;
         private bool opened;
 
+        private void Awake() => forms = GetComponent<FormController>();
+
         private void Update()
         {
-            if (!forms) forms = GetComponent<FormController>();
-            bool down = keyHeld != null && keyHeld();
+            bool down = keyHeld();
             if (down)
             {
                 if (pressedAt < 0f) pressedAt = Time.time;
                 // A refused opening is tried again while the key stays held, so a hold that
                 // waits for chakra still opens once it can be paid.
-                if (!opened && forms && Time.time - pressedAt >= openHoldSeconds)
+                if (!opened && Time.time - pressedAt >= openHoldSeconds)
                 {
                     int next = forms.ActiveForm + 1;
-                    if (next < forms.forms.Count && !forms.Locked && (isUnlocked == null || isUnlocked(next)))
+                    if (next < forms.forms.Count && !forms.Locked && isUnlocked(next))
                     {
                         opened = true;
                         onRequested?.Invoke(next);
@@ -44,10 +45,11 @@ namespace SurvivorFramework.Forms
             }
             else if (pressedAt >= 0f)
             {
-                // A release before the hold time is a tap; two close together close every form.
-                if (!opened && forms)
+                // A release before the hold time is a tap; two close together close every form. A
+                // longer hold that was refused is no tap.
+                if (Time.time - pressedAt < openHoldSeconds)
                 {
-                    if (lastTap >= 0f && Time.time - lastTap <= doubleTapSeconds)
+                    if (lastTap >= 0f && Time.time - lastTap <= DoubleTapSeconds)
                     {
                         lastTap = -1f;
                         forms.Request(0);
@@ -60,7 +62,7 @@ namespace SurvivorFramework.Forms
                 pressedAt = -1f;
                 opened = false;
             }
-            IsCharging = down && !opened && forms && forms.ActiveForm + 1 < forms.forms.Count;
+            IsCharging = down && !opened && forms.ActiveForm + 1 < forms.forms.Count;
         }
     }
 }

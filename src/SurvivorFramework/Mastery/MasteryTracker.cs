@@ -9,10 +9,10 @@ namespace SurvivorFramework.Mastery
     public class MasteryTracker : MonoBehaviour
     {
         // Plain value: every 15 s spent in a form raises its level by one.
-        public float secondsPerLevel = 15f;
+        private const float SecondsPerLevel = 15f;
         // Indexed by form; level 0 means the form is still locked.
-        public List<int> levels = new List<int>();
-        public List<float> seconds = new List<float>();
+        private readonly List<int> levels = new List<int>();
+        private readonly List<float> seconds = new List<float>();
 
         private int activeForm;
         private RoR2.HealthComponent health;
@@ -36,14 +36,15 @@ namespace SurvivorFramework.Mastery
 
         public void SetActiveForm(int form) => activeForm = form;
 
+        private void Awake() => health = GetComponent<RoR2.HealthComponent>();
+
         private void FixedUpdate()
         {
             // A dead body learns nothing.
-            if (!health) health = GetComponent<RoR2.HealthComponent>();
-            if (!IsUnlocked(activeForm) || (health && !health.alive)) return;
+            if (!IsUnlocked(activeForm) || !health.alive) return;
             seconds[activeForm] += Time.fixedDeltaTime;
-            if (seconds[activeForm] < secondsPerLevel) return;
-            seconds[activeForm] -= secondsPerLevel;
+            if (seconds[activeForm] < SecondsPerLevel) return;
+            seconds[activeForm] -= SecondsPerLevel;
             levels[activeForm]++;
         }
     }

@@ -10,9 +10,9 @@ namespace SurvivorFramework.Movement
         // Plain values: a wall within 0.6 m of the body's side holds it, a surface tilted more
         // than about 17 degrees from vertical is not a wall, and after a release the body needs
         // 0.3 s before it can stick again.
-        public float reach = 0.6f;
-        public float maxNormalY = 0.3f;
-        public float regrabDelay = 0.3f;
+        private const float Reach = 0.6f;
+        private const float MaxNormalY = 0.3f;
+        private const float RegrabDelay = 0.3f;
 
         public bool onWall { get; private set; }
         public Vector3 surfaceNormal { get; private set; }
@@ -80,7 +80,7 @@ namespace SurvivorFramework.Movement
         public void Release(Vector3 velocity)
         {
             Drop();
-            freeAt = Time.time + regrabDelay;
+            freeAt = Time.time + RegrabDelay;
             motor.velocity = velocity;
         }
 
@@ -94,8 +94,8 @@ namespace SurvivorFramework.Movement
 
         private bool Probe(Vector3 dir, out RaycastHit hit)
         {
-            return Physics.Raycast(body.corePosition, dir, out hit, body.radius + reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
-                && Mathf.Abs(hit.normal.y) < maxNormalY;
+            return Physics.Raycast(body.corePosition, dir, out hit, body.radius + Reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                && Mathf.Abs(hit.normal.y) < MaxNormalY;
         }
 
         // Gravity is off while clinging, so the body holds its height on the wall.

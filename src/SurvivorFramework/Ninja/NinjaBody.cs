@@ -14,7 +14,7 @@ namespace SurvivorFramework.Ninja
             public Func<EntityState, bool> isPrimaryAttack;
             public Func<EntityState, bool> primarySlowActive;
             public Func<EntityState, bool> ownsFullBody;
-            // Replaces the default air jump when set; it is handed the main state.
+            // Lee leaves it null, which keeps the default air jump; nothing else is asked of it.
             public Action<EntityState> airJump;
             public GameObject spawnSmoke;
         }
@@ -23,8 +23,5 @@ namespace SurvivorFramework.Ninja
         public Func<int> totalMastery;
         // Set by a state that ends in the air; the main state plays the fall pose and clears it.
         public bool fallPoseRequested;
-
-        // True when the given check is set and holds for the state.
-        public static bool Holds(Func<EntityState, bool> check, EntityState state) => check != null && state != null && check(state);
     }
 }

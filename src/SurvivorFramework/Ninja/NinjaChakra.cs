@@ -12,7 +12,7 @@ namespace SurvivorFramework.Ninja
     public class NinjaChakra : MonoBehaviour
     {
         // Plain value: charging adds 25 chakra per second on top of the pool's own regeneration.
-        public static float chargeRate = 25f;
+        private const float ChargeRate = 25f;
 
         public Func<bool> chargeKeyHeld;
         public string chargeLayer;
@@ -34,21 +34,20 @@ namespace SurvivorFramework.Ninja
 
         private void FixedUpdate()
         {
-            bool alive = body && body.healthComponent && body.healthComponent.alive;
-            bool charging = alive && chargeKeyHeld != null && chargeKeyHeld();
-            if (charging && pool) pool.Add(chargeRate * Time.fixedDeltaTime);
+            bool alive = body.healthComponent.alive;
+            bool charging = alive && chargeKeyHeld();
+            if (charging) pool.Add(ChargeRate * Time.fixedDeltaTime);
             if (charging == isCharging) return;
             isCharging = charging;
-            // The pose holds while charging; the empty state hands the layer back.
-            var model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
-            var animator = model ? model.GetComponent<Animator>() : null;
-            int layer = animator && chargeLayer != null ? animator.GetLayerIndex(chargeLayer) : -1;
+            // Plain names: the pose "ChargeChakra" holds while charging, and the empty state
+            // "BufferEmpty" hands the layer back.
+            var animator = body.modelLocator.modelTransform.GetComponent<Animator>();
+            int layer = animator.GetLayerIndex(chargeLayer);
             if (layer >= 0) animator.CrossFadeInFixedTime(charging ? "ChargeChakra" : "BufferEmpty", 0.1f, layer);
         }
 
         private void Update()
         {
-            if (hintKey == null) return;
             // The HUD may appear after the body, so the hint is added once there is one.
             if (!hint)
             {

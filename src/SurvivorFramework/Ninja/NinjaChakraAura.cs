@@ -39,9 +39,9 @@ namespace SurvivorFramework.Ninja
         {
             if (!body) body = GetComponent<CharacterBody>();
             if (!chakra) chakra = GetComponent<NinjaChakra>();
-            bool alive = body && body.healthComponent && body.healthComponent.alive;
-            bool charging = body && body.hasEffectiveAuthority ? chakra && chakra.isCharging : remoteCharging;
-            float target = !alive ? 0f : charging ? 1f : passive != null && passive() ? PassiveOpacity : 0f;
+            bool alive = body.healthComponent.alive;
+            bool charging = body.hasEffectiveAuthority ? chakra.isCharging : remoteCharging;
+            float target = !alive ? 0f : charging ? 1f : passive() ? PassiveOpacity : 0f;
             if (target == opacity && !dirty) return;
             opacity = target;
             dirty = false;

@@ -5,13 +5,12 @@ namespace SurvivorFramework.Ninja
 {
     internal static class NinjaFx
     {
-        // A particle system drawn with mat on a new child of parent (a new root without one), or
-        // null without a material.
+        // A particle system drawn with mat on a new child of parent, or null without a material.
         public static ParticleSystem Particles(string name, Transform parent, Material mat, float size, float rate, float lifetime, bool loop)
         {
             if (!mat) return null;
             var g = new GameObject(name);
-            if (parent) g.transform.SetParent(parent, false);
+            g.transform.SetParent(parent, false);
             var ps = g.AddComponent<ParticleSystem>();
             // The duration cannot change while the system plays, and adding it starts it.
             ps.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);

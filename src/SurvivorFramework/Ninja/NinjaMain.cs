@@ -12,10 +12,10 @@ namespace SurvivorFramework.Ninja
         // Plain values: holding jump 0.5 s on the ground gives the full charge, which jumps with
         // 60% more upward speed; a primary strike keeps 40% of the movement; a wall jump pushes
         // 10 m/s away from the wall.
-        public static float chargeJumpSeconds = 0.5f;
-        public static float chargeJumpBonus = 0.6f;
-        public static float primarySlow = 0.4f;
-        public static float wallJumpPush = 10f;
+        private const float ChargeJumpSeconds = 0.5f;
+        private const float ChargeJumpBonus = 0.6f;
+        private const float PrimarySlow = 0.4f;
+        private const float WallJumpPush = 10f;
 
         private NinjaBody ninja;
         private SurfaceWalker walker;
@@ -26,7 +26,7 @@ namespace SurvivorFramework.Ninja
 
         private EntityState WeaponState => weapon ? weapon.state : null;
 
-        private bool OwnsFullBody => ninja && NinjaBody.Holds(ninja.settings.ownsFullBody, WeaponState);
+        private bool OwnsFullBody => ninja.settings.ownsFullBody(WeaponState);
 
         public override void OnEnter()
         {
@@ -39,7 +39,7 @@ namespace SurvivorFramework.Ninja
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (!ninja || !ninja.fallPoseRequested) return;
+            if (!ninja.fallPoseRequested) return;
             ninja.fallPoseRequested = false;
             if (!OwnsFullBody && characterMotor && !characterMotor.isGrounded) PlayCrossfade("Body", "Fall", 0.1f);
         }
@@ -47,11 +47,11 @@ namespace SurvivorFramework.Ninja
         public override void GatherInputs()
         {
             base.GatherInputs();
-            if (ninja && NinjaBody.Holds(ninja.settings.primarySlowActive, WeaponState)) moveVector *= primarySlow;
+            if (ninja.settings.primarySlowActive(WeaponState)) moveVector *= PrimarySlow;
             if (!isAuthority || !inputBank || !characterMotor) return;
             // On the ground the jump waits for the release, so the longer it is held the higher
             // it goes. In the air (and on walls) it fires on the press as usual.
-            if (characterMotor.isGrounded && !(walker && walker.onWall))
+            if (characterMotor.isGrounded && !walker.onWall)
             {
                 if (inputBank.jump.down)
                 {
@@ -67,7 +67,7 @@ namespace SurvivorFramework.Ninja
                 if (jumpHeld >= 0f)
                 {
                     jumpInputReceived = true;
-                    jumpBonus = chargeJumpBonus * Mathf.Clamp01(jumpHeld / chargeJumpSeconds);
+                    jumpBonus = ChargeJumpBonus * Mathf.Clamp01(jumpHeld / ChargeJumpSeconds);
                 }
             }
             jumpHeld = -1f;
@@ -79,9 +79,8 @@ namespace SurvivorFramework.Ninja
             if (!isAuthority || !characterMotor || !characterBody) return;
             // Sprint follows the sprint input in any direction the body moves, and not during a
             // primary attack.
-            bool attacking = ninja && NinjaBody.Holds(ninja.settings.isPrimaryAttack, WeaponState);
+            bool attacking = ninja.settings.isPrimaryAttack(WeaponState);
             characterBody.isSprinting = sprintInputReceived && moveVector.sqrMagnitude > 0.01f && !attacking;
-            if (!walker) return;
             walker.Run(moveVector, characterMotor.walkSpeed);
             if (walker.onWall)
             {
@@ -100,17 +99,10 @@ namespace SurvivorFramework.Ninja
                 return;
             }
             // A jump from a wall pushes off it and leaves the air jumps.
-            if (walker && walker.onWall)
+            if (walker.onWall)
             {
-                walker.Release(walker.surfaceNormal * wallJumpPush + Vector3.up * characterBody.jumpPower);
+                walker.Release(walker.surfaceNormal * WallJumpPush + Vector3.up * characterBody.jumpPower);
                 characterMotor.jumpCount = 1;
-                jumpInputReceived = false;
-                return;
-            }
-            if (ninja && ninja.settings.airJump != null && !characterMotor.isGrounded && characterMotor.jumpCount > 0 && characterMotor.jumpCount < characterBody.maxJumpCount)
-            {
-                ninja.settings.airJump(this);
-                characterMotor.jumpCount++;
                 jumpInputReceived = false;
                 return;
             }
@@ -135,23 +127,24 @@ namespace SurvivorFramework.Ninja
     public class NinjaSpawnSmoke : BaseState
     {
         // Plain value: half a second in the puff before the main state.
-        public static float duration = 0.5f;
+        private const float Duration = 0.5f;
 
         public override void OnEnter()
         {
             base.OnEnter();
-            var ninja = GetComponent<NinjaBody>();
-            // Played on this peer only, so no peer sees it twice.
-            if (ninja && ninja.settings.spawnSmoke)
+            var smoke = GetComponent<NinjaBody>().settings.spawnSmoke;
+            // Played on this peer only, so no peer sees it twice. The smoke is missing without its
+            // material.
+            if (smoke)
             {
-                EffectManager.SpawnEffect(ninja.settings.spawnSmoke, new EffectData { origin = characterBody ? characterBody.corePosition : transform.position, scale = 1f }, false);
+                EffectManager.SpawnEffect(smoke, new EffectData { origin = characterBody.corePosition, scale = 1f }, false);
             }
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (fixedAge >= duration && isAuthority) outer.SetNextStateToMain();
+            if (fixedAge >= Duration && isAuthority) outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;

@@ -22,7 +22,7 @@ namespace SurvivorFramework.Ninja
         private void Update()
         {
             if (!walker) walker = GetComponent<SurfaceWalker>();
-            bool on = walker && walker.onWall;
+            bool on = walker.onWall;
             if (glows == null)
             {
                 if (!on || !glowMaterial) return;
@@ -39,18 +39,15 @@ namespace SurvivorFramework.Ninja
 
         private void Build()
         {
-            var locator = GetComponent<ModelLocator>();
-            var model = locator ? locator.modelTransform : null;
+            var model = GetComponent<ModelLocator>().modelTransform;
             string[] names = { footL, toeL, footR, toeR };
             bones = new Transform[names.Length];
             glows = new GameObject[names.Length];
-            if (!model) return;
             head = Find(model, n => n == headBone);
             for (int i = 0; i < names.Length; i++)
             {
-                var prefixes = i < 2 ? solePrefixL : solePrefixR;
-                string prefix = prefixes != null && prefixes.Length > i % 2 ? prefixes[i % 2] : null;
-                bones[i] = Find(model, n => n == names[i]) ?? (prefix != null ? Find(model, n => n.StartsWith(prefix)) : null);
+                string prefix = (i < 2 ? solePrefixL : solePrefixR)[i % 2];
+                bones[i] = Find(model, n => n == names[i]) ?? Find(model, n => n.StartsWith(prefix));
                 if (bones[i]) glows[i] = NinjaFx.Particles("WallFeetGlow", bones[i], glowMaterial, 0.25f, 20f, 0.3f, true).gameObject;
             }
         }

@@ -9,9 +9,9 @@ namespace SurvivorFramework.Resources
     {
         public string displayName = "Resource";
         // Plain values: a pool of 100 that starts full and regenerates 5 per second.
-        public float max = 100f;
-        public float current = 100f;
-        public float regeneration = 5f;
+        private const float Max = 100f;
+        private const float Regeneration = 5f;
+        public float current = Max;
 
         private GameObject bar;
         private UnityEngine.UI.Image fill;
@@ -20,16 +20,14 @@ namespace SurvivorFramework.Resources
         public bool CanAfford(float amount) => current >= amount;
 
         // Spends nothing unless the whole amount can be paid.
-        public bool TrySpend(float amount)
+        public void TrySpend(float amount)
         {
-            if (!CanAfford(amount)) return false;
-            current -= amount;
-            return true;
+            if (CanAfford(amount)) current -= amount;
         }
 
-        public void Add(float amount) => current = Mathf.Clamp(current + amount, 0f, max);
+        public void Add(float amount) => current = Mathf.Clamp(current + amount, 0f, Max);
 
-        private void FixedUpdate() => Add(regeneration * Time.fixedDeltaTime);
+        private void FixedUpdate() => Add(Regeneration * Time.fixedDeltaTime);
 
         private void Update()
         {
@@ -42,8 +40,8 @@ namespace SurvivorFramework.Resources
                 label = bar.AddComponent<UnityEngine.UI.Text>();
             }
             bar.name = displayName;
-            fill.fillAmount = max > 0f ? current / max : 0f;
-            label.text = displayName + " " + Mathf.FloorToInt(current) + "/" + Mathf.FloorToInt(max);
+            fill.fillAmount = current / Max;
+            label.text = displayName + " " + Mathf.FloorToInt(current) + "/" + Mathf.FloorToInt(Max);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SurvivorFramework.UI
         {
             foreach (var hud in RoR2.UI.HUD.readOnlyInstanceList)
             {
-                if (!hud || hud.targetBodyObject != body || !hud.mainContainer) continue;
+                if (hud.targetBodyObject != body) continue;
                 var line = new GameObject(name);
                 line.transform.SetParent(hud.mainContainer.transform, false);
                 return line;

@@ -13,7 +13,6 @@ namespace RoR2.ContentManagement
     public class NamedAssetCollection<T> : IEnumerable<T>
     {
         private readonly List<T> assets = new();
-        public int Count => assets.Count;
         public void Add(params T[] newAssets) => assets.AddRange(newAssets);
         public IEnumerator<T> GetEnumerator() => assets.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => assets.GetEnumerator();
@@ -21,7 +20,6 @@ namespace RoR2.ContentManagement
 
     public class ContentPack
     {
-        public string identifier;
         public readonly NamedAssetCollection<GameObject> bodyPrefabs = new(), masterPrefabs = new();
         public readonly NamedAssetCollection<SurvivorDef> survivorDefs = new();
         public readonly NamedAssetCollection<SkillDef> skillDefs = new();
@@ -32,7 +30,6 @@ namespace RoR2.ContentManagement
 
         public static void Copy(ContentPack src, ContentPack dest)
         {
-            dest.identifier = src.identifier;
             dest.bodyPrefabs.Add(src.bodyPrefabs.ToArray());
             dest.masterPrefabs.Add(src.masterPrefabs.ToArray());
             dest.survivorDefs.Add(src.survivorDefs.ToArray());
@@ -44,10 +41,9 @@ namespace RoR2.ContentManagement
         }
     }
 
-    public class LoadStaticContentAsyncArgs { public void ReportProgress(float progress) { } }
-    public class FinalizeAsyncArgs { public void ReportProgress(float progress) { } }
-
-    public class GetContentPackAsyncArgs { public ContentPack output = new(); public void ReportProgress(float progress) { } }
+    public class LoadStaticContentAsyncArgs { }
+    public class FinalizeAsyncArgs { }
+    public class GetContentPackAsyncArgs { public ContentPack output = new(); }
 
     public interface IContentPackProvider
     {
@@ -77,11 +73,9 @@ namespace RoR2.ContentManagement
                 Drain(provider.FinalizeAsync(new FinalizeAsyncArgs()));
                 packs.Add(args.output);
             }
-            BodyCatalog.bodyPrefabs = packs.SelectMany(p => p.bodyPrefabs).ToArray();
             MasterCatalog.masterPrefabs = packs.SelectMany(p => p.masterPrefabs).ToArray();
             SurvivorCatalog.allSurvivorDefs = packs.SelectMany(p => p.survivorDefs).ToArray();
             SkillCatalog.allSkillDefs = packs.SelectMany(p => p.skillDefs).ToArray();
-            SkillCatalog.allSkillFamilies = packs.SelectMany(p => p.skillFamilies).ToArray();
             BuffCatalog.buffDefs = packs.SelectMany(p => p.buffDefs).ToArray();
             EffectCatalog.effectDefs = packs.SelectMany(p => p.effectDefs).ToArray();
             EntityStateCatalog.stateTypes = packs.SelectMany(p => p.entityStateTypes).ToArray();
@@ -105,14 +99,7 @@ namespace RoR2
         public GameObject bodyPrefab, displayPrefab;
         public Color primaryColor;
         public float desiredSortPosition;
-        public bool hidden;
         public UnlockableDef unlockableDef;
-    }
-
-    public static class BodyCatalog
-    {
-        public static GameObject[] bodyPrefabs = new GameObject[0];
-        public static GameObject FindBodyPrefab(string bodyName) => bodyPrefabs.FirstOrDefault(b => b.name == bodyName);
     }
 
     public static class MasterCatalog
@@ -125,11 +112,7 @@ namespace RoR2
     public static class BuffCatalog { public static BuffDef[] buffDefs = new BuffDef[0]; }
     public static class EffectCatalog { public static EffectDef[] effectDefs = new EffectDef[0]; }
 
-    public static class SkillCatalog
-    {
-        public static SkillDef[] allSkillDefs = new SkillDef[0];
-        public static SkillFamily[] allSkillFamilies = new SkillFamily[0];
-    }
+    public static class SkillCatalog { public static SkillDef[] allSkillDefs = new SkillDef[0]; }
 
     public static class EntityStateCatalog
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Stun, Frozen, Death }
 
     public struct SerializableEntityStateType
     {
@@ -17,7 +17,7 @@ namespace EntityStates
     public class EntityState
     {
         public EntityStateMachine outer;
-        public float fixedAge, age;
+        public float fixedAge;
 
         // One host peer: every body has authority.
         public bool isAuthority => true;
@@ -31,28 +31,17 @@ namespace EntityStates
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
-        public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public T GetComponent<T>() where T : Component => outer ? outer.GetComponent<T>() : null;
 
         public virtual void OnEnter() { }
         public virtual void OnExit() { }
         public virtual void FixedUpdate() { fixedAge += Time.fixedDeltaTime; }
-        public virtual void Update() { age += Time.deltaTime; }
+        public virtual void Update() { }
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
         public float GetDeltaTime() => Time.deltaTime;
 
         public Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
         public Animator GetModelAnimator() => GetModelTransform() ? GetModelTransform().GetComponent<Animator>() : null;
-        public ChildLocator GetModelChildLocator() => GetModelTransform() ? GetModelTransform().GetComponent<ChildLocator>() : null;
-
-        // No clip lengths exist here, so the rate parameter makes a one-second clip span the duration.
-        public void PlayAnimation(string layerName, string animationStateName, string playbackRateParam = null, float duration = 0f)
-        {
-            var animator = GetModelAnimator();
-            if (!animator) return;
-            if (playbackRateParam != null) animator.SetFloat(playbackRateParam, duration > 0f ? 1f / duration : 1f);
-            animator.Play(animationStateName, animator.GetLayerIndex(layerName));
-        }
 
         public void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration)
         {
@@ -60,6 +49,7 @@ namespace EntityStates
             if (animator) animator.CrossFadeInFixedTime(animationStateName, crossfadeDuration, animator.GetLayerIndex(layerName));
         }
 
+        // No clip lengths exist here, so the rate parameter makes a one-second clip span the duration.
         public void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration)
         {
             var animator = GetModelAnimator();
@@ -70,7 +60,7 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        public float damageStat, attackSpeedStat = 1f, critStat, moveSpeedStat;
+        public float damageStat, attackSpeedStat = 1f, critStat;
         public bool isGrounded => characterMotor && characterMotor.isGrounded;
 
         public override void OnEnter()
@@ -80,20 +70,16 @@ namespace EntityStates
             damageStat = body.damage;
             attackSpeedStat = body.attackSpeed;
             critStat = body.crit;
-            moveSpeedStat = body.moveSpeed;
         }
 
-        public Ray GetAimRay() => inputBank ? inputBank.GetAimRay() : new Ray(transform.position, transform.forward);
+        public Ray GetAimRay() => inputBank.GetAimRay();
         public TeamIndex GetTeam() => teamComponent ? teamComponent.teamIndex : TeamIndex.None;
         public bool RollCrit() => UnityEngine.Random.Range(0f, 100f) < critStat;
 
-        // The body keeps facing the aim for the duration; with snap it turns there at once.
-        public void StartAimMode(float duration = 2f, bool snap = false)
+        // The body keeps facing the aim for the duration.
+        public void StartAimMode(float duration, bool snap)
         {
             if (characterBody) characterBody.SetAimTimer(duration);
-            var aim = GetAimRay().direction;
-            aim.y = 0f;
-            if (snap && characterDirection) characterDirection.forward = aim;
         }
     }
 
@@ -176,18 +162,9 @@ namespace EntityStates
             if (!jumpInputReceived || !hasCharacterMotor || !hasCharacterBody) return;
             var motor = characterMotor;
             if (!motor.isGrounded && motor.jumpCount >= characterBody.maxJumpCount) return;
-            ApplyJumpVelocity(motor, characterBody, 1f, 1f);
-            motor.jumpCount++;
-        }
-
-        public static void ApplyJumpVelocity(CharacterMotor motor, CharacterBody body, float horizontalBonus, float verticalBonus, bool vault = false)
-        {
-            var velocity = motor.velocity;
-            velocity.x *= horizontalBonus;
-            velocity.z *= horizontalBonus;
-            velocity.y = body.jumpPower * verticalBonus;
-            motor.velocity = velocity;
+            motor.velocity.y = characterBody.jumpPower;
             motor.Motor.ForceUnground();
+            motor.jumpCount++;
         }
 
         public virtual void UpdateAnimationParameters()

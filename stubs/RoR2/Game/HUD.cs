@@ -22,7 +22,7 @@ namespace RoR2.UI
         private void OrigAwake()
         {
             instancesList.Add(this);
-            if (!mainContainer) mainContainer = Child(transform, "MainContainer");
+            mainContainer = Child(transform, "MainContainer");
             var icons = new List<SkillIcon>();
             for (var slot = SkillSlot.Primary; slot <= SkillSlot.Special; slot++)
             {
@@ -64,10 +64,10 @@ namespace RoR2.UI
         private void Update()
         {
             if (!targetSkill) return;
-            if (iconImage) iconImage.sprite = targetSkill.icon;
-            if (stockText) stockText.text = targetSkill.maxStock > 1 ? targetSkill.stock.ToString() : "";
+            iconImage.sprite = targetSkill.icon;
+            stockText.text = targetSkill.maxStock > 1 ? targetSkill.stock.ToString() : "";
             bool cooling = targetSkill.stock < 1 && targetSkill.cooldownRemaining > 0f && !targetSkill.skillDef.hideCooldown;
-            if (cooldownText) cooldownText.text = cooling ? ((int)System.Math.Ceiling(targetSkill.cooldownRemaining)).ToString() : "";
+            cooldownText.text = cooling ? ((int)System.Math.Ceiling(targetSkill.cooldownRemaining)).ToString() : "";
         }
     }
 }

@@ -71,10 +71,7 @@ namespace RoR2
             Capsule(hurtObject, 0.9f);
             var hurtBox = hurtObject.AddComponent<HurtBox>();
             hurtBox.healthComponent = health;
-            var hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
-            hurtBoxGroup.hurtBoxes = new[] { hurtBox };
-            hurtBoxGroup.mainHurtBox = hurtBox;
-            hurtBox.hurtBoxGroup = hurtBoxGroup;
+            model.AddComponent<HurtBoxGroup>().mainHurtBox = hurtBox;
             var modelLocator = go.AddComponent<ModelLocator>();
             modelLocator.modelBaseTransform = modelBase.transform;
             modelLocator.modelTransform = model.transform;
@@ -112,18 +109,17 @@ namespace RoR2
             var go = Prefab(name);
             go.AddComponent<CharacterMaster>().teamIndex = TeamIndex.Monster;
             go.AddComponent<BaseAI>();
-            Driver(go, "Whirlwind", SkillSlot.Secondary, 0f, 6f, AISkillDriver.MovementType.Stop);
-            Driver(go, "Slash", SkillSlot.Primary, 0f, 4f, AISkillDriver.MovementType.Stop);
-            Driver(go, "Evis", SkillSlot.Special, 8f, 30f, AISkillDriver.MovementType.ChaseMoveTarget);
-            Driver(go, "Dash", SkillSlot.Utility, 0f, 25f, AISkillDriver.MovementType.ChaseMoveTarget);
-            Driver(go, "Chase", SkillSlot.None, 0f, float.PositiveInfinity, AISkillDriver.MovementType.ChaseMoveTarget);
+            Driver(go, SkillSlot.Secondary, 0f, 6f, AISkillDriver.MovementType.Stop);
+            Driver(go, SkillSlot.Primary, 0f, 4f, AISkillDriver.MovementType.Stop);
+            Driver(go, SkillSlot.Special, 8f, 30f, AISkillDriver.MovementType.ChaseMoveTarget);
+            Driver(go, SkillSlot.Utility, 0f, 25f, AISkillDriver.MovementType.ChaseMoveTarget);
+            Driver(go, SkillSlot.None, 0f, float.PositiveInfinity, AISkillDriver.MovementType.ChaseMoveTarget);
             return go;
         }
 
-        private static void Driver(GameObject go, string customName, SkillSlot slot, float min, float max, AISkillDriver.MovementType movement)
+        private static void Driver(GameObject go, SkillSlot slot, float min, float max, AISkillDriver.MovementType movement)
         {
             var driver = go.AddComponent<AISkillDriver>();
-            driver.customName = customName;
             driver.skillSlot = slot;
             driver.minDistance = min;
             driver.maxDistance = max;

@@ -64,7 +64,6 @@ namespace RoR2.CharacterAI
     {
         public enum MovementType { Stop, ChaseMoveTarget }
 
-        public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
         public float minDistance, maxDistance = float.PositiveInfinity;
         public MovementType movementType = MovementType.ChaseMoveTarget;

@@ -11,13 +11,12 @@ namespace RoR2.Skills
         public class BaseSkillInstanceData { }
 
         public string skillName, skillNameToken, skillDescriptionToken, activationStateMachineName;
-        public string[] keywordTokens = new string[0];
         public Sprite icon;
         public SerializableEntityStateType activationState;
         public InterruptPriority interruptPriority = InterruptPriority.Any;
         public float baseRechargeInterval = 1f;
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
-        public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd;
+        public bool fullRestockOnAssign = true, dontAllowPastMaxStocks;
         public bool cancelSprintingOnActivation = true, canceledFromSprinting, isCombatSkill = true, mustKeyPress, hideCooldown;
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
@@ -37,15 +36,9 @@ namespace RoR2.Skills
             skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
             if (cancelSprintingOnActivation && skillSlot.characterBody) skillSlot.characterBody.isSprinting = false;
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse) skillSlot.rechargeStopwatch = 0f;
         }
 
-        // With beginSkillCooldownOnSkillEnd the cooldown waits while the skill's own state runs.
-        public virtual void OnFixedUpdate(GenericSkill skillSlot)
-        {
-            var state = skillSlot.stateMachine ? skillSlot.stateMachine.state : null;
-            if (!beginSkillCooldownOnSkillEnd || state?.GetType() != activationState.stateType) skillSlot.RunRecharge(Time.fixedDeltaTime);
-        }
+        public virtual void OnFixedUpdate(GenericSkill skillSlot) => skillSlot.RunRecharge(Time.fixedDeltaTime);
     }
 
     public class SteppedSkillDef : SkillDef
@@ -85,15 +78,10 @@ namespace RoR2.Skills
     public class SkillFamily : ScriptableObject
     {
         [Serializable]
-        public struct Variant
-        {
-            public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
-        }
+        public struct Variant { public SkillDef skillDef; }
 
         public Variant[] variants = new Variant[0];
-        public uint defaultVariantIndex;
-        public SkillDef defaultSkillDef => variants.Length > defaultVariantIndex ? variants[defaultVariantIndex].skillDef : null;
+        public SkillDef defaultSkillDef => variants.Length > 0 ? variants[0].skillDef : null;
     }
 }
 
@@ -111,13 +99,11 @@ namespace RoR2
 
         public SkillFamily skillFamily => _skillFamily;
         public SkillDef skillDef { get; private set; }
-        public SkillDef baseSkill => skillDef;
         public SkillDef.BaseSkillInstanceData skillInstanceData { get; private set; }
         public CharacterBody characterBody { get; private set; }
         public EntityStateMachine stateMachine { get; private set; }
         public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
         public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
-        public string skillNameToken => skillDef ? skillDef.skillNameToken : null;
         public Sprite icon => skillDef ? skillDef.icon : null;
 
         private void Awake()
@@ -176,7 +162,5 @@ namespace RoR2
 
         public GenericSkill GetSkill(SkillSlot slot) =>
             slot == SkillSlot.Primary ? primary : slot == SkillSlot.Secondary ? secondary : slot == SkillSlot.Utility ? utility : slot == SkillSlot.Special ? special : null;
-
-        public GenericSkill FindSkill(string skillName) => Array.Find(allSkills, skill => skill.skillName == skillName);
     }
 }

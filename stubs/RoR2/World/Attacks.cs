@@ -16,12 +16,11 @@ namespace RoR2
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 14 };
     }
 
-    public enum AttackerFiltering { Default, NeverHitSelf }
+    public enum AttackerFiltering { NeverHitSelf }
 
     public class BlastAttack
     {
         public enum FalloffModel { None }
-        public struct Result { public int hitCount; }
 
         public GameObject attacker, inflictor;
         public TeamIndex teamIndex;
@@ -40,9 +39,8 @@ namespace RoR2
         }
 
         // Each body inside the radius is hit once, pushed away from the centre by baseForce plus bonusForce.
-        public Result Fire()
+        public void Fire()
         {
-            var result = new Result();
             var hurtBoxes = new SphereSearch { origin = position, radius = radius, mask = LayerIndex.entityPrecise.mask }
                 .RefreshCandidates().FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes();
             foreach (HurtBox hb in hurtBoxes)
@@ -55,9 +53,7 @@ namespace RoR2
                     force = (away.sqrMagnitude > 1e-6f ? away.normalized * baseForce : Vector3.zero) + bonusForce,
                     procCoefficient = procCoefficient, damageType = damageType, canRejectForce = canRejectForce
                 });
-                result.hitCount++;
             }
-            return result;
         }
     }
 
@@ -73,7 +69,7 @@ namespace RoR2
         private readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
 
         // Each hit box's transform is a box; an enemy found in any of them is hit once per attack.
-        public bool Fire(List<HurtBox> hitResults = null)
+        public bool Fire()
         {
             if (!hitBoxGroup) return false;
             var hits = new List<HurtBox>();
@@ -98,7 +94,6 @@ namespace RoR2
                     force = forceVector + (away.sqrMagnitude > 1e-6f ? away.normalized * pushAwayForce : Vector3.zero),
                     procCoefficient = procCoefficient, damageType = damageType
                 });
-                hitResults?.Add(hb);
             }
             return hits.Count > 0;
         }

@@ -12,7 +12,6 @@ namespace RoR2
         public enum BodyFlags { None = 0, IgnoreFallDamage = 1, SprintAnyDirection = 2 }
 
         public static readonly List<CharacterBody> readOnlyInstancesList = new List<CharacterBody>();
-        public static event Action<CharacterBody> onBodyStartGlobal;
         // Stand-in extra: lets the host print each buff stack gained or lost.
         public static event Action<CharacterBody, BuffDef, bool> onBuffChanged;
 
@@ -25,9 +24,8 @@ namespace RoR2
         public GameObject masterObject;
         public float level = 1f;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f;
-        public float baseDamage = 12f, levelDamage = 2.4f, baseMoveSpeed = 7f, levelMoveSpeed;
-        public float baseAttackSpeed = 1f, levelAttackSpeed, baseArmor, levelArmor, baseCrit = 1f, levelCrit;
-        public float baseJumpPower = 15f, levelJumpPower, baseAcceleration = 80f, sprintingSpeedMultiplier = 1.45f;
+        public float baseDamage = 12f, levelDamage = 2.4f, baseMoveSpeed = 7f, baseAttackSpeed = 1f, baseArmor, baseCrit = 1f;
+        public float baseJumpPower = 15f, baseAcceleration = 80f, sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
         public bool isSprinting;
 
@@ -51,13 +49,12 @@ namespace RoR2
 
         // The body's transform sits at the centre of its capsule, as in the game.
         private CapsuleCollider Capsule => GetComponent<CapsuleCollider>();
-        public float radius => Capsule ? Capsule.radius : 1f;
+        public float radius => Capsule.radius;
         public Vector3 corePosition => transform.position;
-        public Vector3 footPosition => Capsule ? transform.position + Capsule.center + Vector3.down * (Capsule.height * 0.5f) : transform.position;
+        public Vector3 footPosition => transform.position + Capsule.center + Vector3.down * (Capsule.height * 0.5f);
 
         // One entry per buff stack; each timed stack keeps its own clock.
         private readonly List<BuffDef> buffStacks = new List<BuffDef>();
-        public List<BuffDef> activeBuffsList => buffStacks.Distinct().ToList();
         private sealed class TimedBuff { public BuffDef buff; public float left; }
         private readonly List<TimedBuff> timedBuffs = new List<TimedBuff>();
         private bool statsDirty = true, started;
@@ -70,7 +67,6 @@ namespace RoR2
             RecalculateStats();
             started = true;
             if (healthComponent) healthComponent.health = maxHealth;
-            onBodyStartGlobal?.Invoke(this);
         }
 
         private void FixedUpdate()
@@ -127,13 +123,13 @@ namespace RoR2
             float l = level - 1f;
             float oldMax = maxHealth;
             maxHealth = baseMaxHealth + levelMaxHealth * l;
-            regen = (baseRegen + levelRegen * l) * (1f + args.regenMultAdd);
-            damage = (baseDamage + levelDamage * l + args.baseDamageAdd) * (1f + args.damageMultAdd);
-            moveSpeed = (baseMoveSpeed + levelMoveSpeed * l + args.baseMoveSpeedAdd) * (1f + args.moveSpeedMultAdd) / (1f + args.moveSpeedReductionMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * l) * (1f + args.attackSpeedMultAdd);
-            armor = baseArmor + levelArmor * l + args.armorAdd;
-            crit = baseCrit + levelCrit * l;
-            jumpPower = baseJumpPower + levelJumpPower * l;
+            regen = baseRegen + levelRegen * l;
+            damage = (baseDamage + levelDamage * l) * (1f + args.damageMultAdd);
+            moveSpeed = baseMoveSpeed * (1f + args.moveSpeedMultAdd) / (1f + args.moveSpeedReductionMultAdd);
+            attackSpeed = baseAttackSpeed * (1f + args.attackSpeedMultAdd);
+            armor = baseArmor;
+            crit = baseCrit;
+            jumpPower = baseJumpPower;
             maxJumpCount = baseJumpCount;
             acceleration = baseAcceleration;
             // A raised maximum is added to the current health, as in the game.

@@ -13,7 +13,7 @@ namespace RoR2
 
         public Vector3 velocity, rootMotion, moveDirection;
         public float mass = 100f, airControl = 0.25f;
-        public bool useGravity = true, disableAirControlUntilCollision;
+        public bool useGravity = true;
         public int jumpCount;
         public Run.FixedTimeStamp lastGroundedTime;
 
@@ -21,14 +21,13 @@ namespace RoR2
         public KinematicCharacterMotor Motor => motor ?? (motor = new KinematicCharacterMotor(this));
         public bool isGrounded => Motor.grounded;
         public CharacterBody body => GetComponent<CharacterBody>();
-        public float walkSpeed => body ? body.moveSpeed * (body.isSprinting ? body.sprintingSpeedMultiplier : 1f) : 7f;
+        public float walkSpeed => body.moveSpeed * (body.isSprinting ? body.sprintingSpeedMultiplier : 1f);
 
-        public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
+        public void ApplyForce(Vector3 force, bool alwaysApply)
         {
             if (mass <= 0f) return;
             velocity += force * (1f / mass);
             if (velocity.y > 0f) Motor.ForceUnground(0.1f);
-            this.disableAirControlUntilCollision |= disableAirControlUntilCollision;
         }
 
         private void FixedUpdate()
@@ -36,7 +35,7 @@ namespace RoR2
             float dt = Time.fixedDeltaTime;
             bool grounded = isGrounded;
             // Walking pulls the horizontal velocity toward the wanted speed; in the air only partly.
-            float accel = (body ? body.acceleration : 80f) * (grounded ? 1f : (disableAirControlUntilCollision ? 0f : airControl));
+            float accel = body.acceleration * (grounded ? 1f : airControl);
             Vector3 flat = new Vector3(velocity.x, 0f, velocity.z);
             Vector3 want = new Vector3(moveDirection.x, 0f, moveDirection.z) * walkSpeed;
             Vector3 diff = want - flat;
@@ -59,10 +58,9 @@ namespace RoR2
         private void Landed(Vector3 impact)
         {
             jumpCount = 0;
-            disableAirControlUntilCollision = false;
             CharacterBody b = body;
             float speed = -impact.y;
-            if (speed <= SafeFallSpeed || !b || !b.healthComponent || (b.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0) return;
+            if (speed <= SafeFallSpeed || (b.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0) return;
             // The share of full health lost grows with the speed above the safe limit; a fall never kills.
             b.healthComponent.TakeDamage(new DamageInfo
             {
@@ -101,12 +99,7 @@ namespace RoR2
             Apply();
         }
 
-        private void Apply()
-        {
-            ModelLocator ml = GetComponent<ModelLocator>();
-            Transform t = ml ? (ml.modelBaseTransform ? ml.modelBaseTransform : ml.modelTransform) : null;
-            if (t) t.rotation = Quaternion.AngleAxis(yaw, Vector3.up);
-        }
+        private void Apply() => GetComponent<ModelLocator>().modelBaseTransform.rotation = Quaternion.AngleAxis(yaw, Vector3.up);
     }
 
     public class InputBankTest : MonoBehaviour
@@ -115,12 +108,11 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { wasDown = down; down = newState; }
         }
 
         public Vector3 moveVector;
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact;
+        public ButtonState skill1, skill2, skill3, skill4, jump, sprint;
         private Vector3 _aimDirection = Vector3.forward;
 
         public Vector3 aimDirection { get => _aimDirection; set => _aimDirection = value.normalized; }
@@ -157,9 +149,9 @@ namespace KinematicCharacterController
         private bool Blocked(Vector3 position, bool bodies = false)
         {
             CapsuleCollider c = owner.GetComponent<CapsuleCollider>();
-            float r = c ? c.radius : 0.5f, h = c ? Mathf.Max(c.height, 2f * r) : 1.8f;
+            float r = c.radius, h = Mathf.Max(c.height, 2f * r);
             var half = new Vector3(r - Skin, h * 0.5f - Skin, r - Skin);
-            foreach (Collider hit in Physics.OverlapBox(position + (c ? c.center : Vector3.zero), half, Quaternion.identity, RoR2.LayerIndex.world.mask | (bodies ? 1 : 0), QueryTriggerInteraction.Ignore))
+            foreach (Collider hit in Physics.OverlapBox(position + c.center, half, Quaternion.identity, RoR2.LayerIndex.world.mask | (bodies ? 1 : 0), QueryTriggerInteraction.Ignore))
                 if (hit.gameObject.layer != 0 || (hit.gameObject != owner.gameObject && hit.GetComponent<RoR2.CharacterBody>())) return true;
             return false;
         }

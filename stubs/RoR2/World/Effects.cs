@@ -40,14 +40,10 @@ namespace RoR2
         // One peer: transmit changes nothing.
         public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
         {
-            if (!effectPrefab || effectData == null) return;
             GameObject instance = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
             EffectComponent ec = instance.GetComponent<EffectComponent>();
             if (ec) ec.effectData = effectData;
         }
-
-        public static void SimpleEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation, bool transmit) =>
-            SpawnEffect(effectPrefab, new EffectData { origin = position, rotation = rotation }, transmit);
     }
 
     public static class Util
@@ -55,12 +51,7 @@ namespace RoR2
         // Stand-in extra: sounds are not played; the host hears of each one here.
         public static event Action<string, GameObject> onPlaySound;
 
-        public static uint PlaySound(string soundString, GameObject gameObject)
-        {
-            if (string.IsNullOrEmpty(soundString)) return 0;
-            onPlaySound?.Invoke(soundString, gameObject);
-            return 1;
-        }
+        public static void PlaySound(string soundString, GameObject gameObject) => onPlaySound?.Invoke(soundString, gameObject);
     }
 }
 

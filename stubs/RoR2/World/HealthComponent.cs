@@ -11,21 +11,17 @@ namespace RoR2
         Generic = 0, NonLethal = 1, BypassArmor = 2, Stun1s = 4, Freeze2s = 8, IgniteOnHit = 16, FallDamage = 32, DoT = 64, BypassBlock = 128
     }
 
-    public enum DamageSource { NoneSpecified, Primary, Secondary, Utility, Special }
-
     public struct DamageTypeCombo
     {
         public DamageType damageType;
-        public DamageSource damageSource;
 
-        public DamageTypeCombo(DamageType damageType, DamageSource damageSource) { this.damageType = damageType; this.damageSource = damageSource; }
-
-        public static DamageTypeCombo GenericPrimary => new DamageTypeCombo(DamageType.Generic, DamageSource.Primary);
-        public static DamageTypeCombo GenericSecondary => new DamageTypeCombo(DamageType.Generic, DamageSource.Secondary);
-        public static DamageTypeCombo GenericUtility => new DamageTypeCombo(DamageType.Generic, DamageSource.Utility);
-        public static DamageTypeCombo GenericSpecial => new DamageTypeCombo(DamageType.Generic, DamageSource.Special);
-        public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo(t, DamageSource.NoneSpecified);
-        public static DamageTypeCombo operator |(DamageTypeCombo c, DamageType t) => new DamageTypeCombo(c.damageType | t, c.damageSource);
+        // In the game these four differ only in the skill slot they name as the source, which nothing here reads.
+        public static DamageTypeCombo GenericPrimary => DamageType.Generic;
+        public static DamageTypeCombo GenericSecondary => DamageType.Generic;
+        public static DamageTypeCombo GenericUtility => DamageType.Generic;
+        public static DamageTypeCombo GenericSpecial => DamageType.Generic;
+        public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo { damageType = t };
+        public static DamageTypeCombo operator |(DamageTypeCombo c, DamageType t) => c.damageType | t;
     }
 
     public class DamageInfo
@@ -39,7 +35,6 @@ namespace RoR2
 
     public class DamageReport
     {
-        public GameObject attacker;
         public CharacterBody attackerBody, victimBody;
         public HealthComponent victim;
         public float damageDealt;
@@ -64,33 +59,25 @@ namespace RoR2
 
         public CharacterBody body => GetComponent<CharacterBody>();
         public bool alive => health > 0f;
-        public float fullHealth => body ? body.maxHealth : 100f;
+        public float fullHealth => body.maxHealth;
         public float fullCombinedHealth => fullHealth;
-        public float combinedHealthFraction => fullHealth > 0f ? health / fullHealth : 0f;
-
-        public float Heal(float amount, bool nonRegen = true)
-        {
-            float before = health;
-            if (alive) health = Mathf.Min(fullHealth, health + Mathf.Max(0f, amount));
-            return health - before;
-        }
 
         public void TakeDamage(DamageInfo damageInfo) => On.RoR2.HealthComponent.Invoke(TakeDamageProcess, this, damageInfo);
 
         private void TakeDamageProcess(HealthComponent self, DamageInfo info)
         {
             CharacterBody b = body;
-            if (b && b.HasBuff(RoR2Content.Buffs.HiddenInvincibility)) info.rejected = true;
+            if (b.HasBuff(RoR2Content.Buffs.HiddenInvincibility)) info.rejected = true;
             if (!alive || info.rejected) return;
             DamageType type = info.damageType.damageType;
             float amount = info.damage * (info.crit ? 2f : 1f);
             // Armor as in the game: 100 armor halves the damage, negative armor raises it.
-            float armor = b && (type & DamageType.BypassArmor) == 0 ? b.armor : 0f;
+            float armor = (type & DamageType.BypassArmor) == 0 ? b.armor : 0f;
             amount *= armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
             if ((type & DamageType.NonLethal) != 0 && amount >= health) amount = Mathf.Max(0f, health - 1f);
             health = Mathf.Max(0f, health - amount);
 
-            if (b && b.characterMotor) b.characterMotor.ApplyForce(info.force, !info.canRejectForce);
+            b.characterMotor.ApplyForce(info.force, !info.canRejectForce);
             SetStateOnHurt s = GetComponent<SetStateOnHurt>();
             if (alive && s && (type & DamageType.Freeze2s) != 0) s.SetFrozen(2f);
             else if (alive && s && (type & DamageType.Stun1s) != 0) s.SetStun(1f);
@@ -100,11 +87,11 @@ namespace RoR2
                 burnDps = Mathf.Max(burnLeft > 0f ? burnDps : 0f, 0.5f * amount / BurnSeconds);
                 burnLeft = BurnSeconds;
                 burnAttacker = info.attacker;
-                if (b) b.AddTimedBuff(RoR2Content.Buffs.OnFire, BurnSeconds);
+                b.AddTimedBuff(RoR2Content.Buffs.OnFire, BurnSeconds);
             }
             GlobalEventManager.ServerDamageDealt(new DamageReport
             {
-                attacker = info.attacker, attackerBody = info.attacker ? info.attacker.GetComponent<CharacterBody>() : null,
+                attackerBody = info.attacker ? info.attacker.GetComponent<CharacterBody>() : null,
                 victim = this, victimBody = b, damageDealt = amount, damageInfo = info
             });
             CheckDeath();
@@ -113,7 +100,7 @@ namespace RoR2
         private void FixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
-            if (alive && body) health = Mathf.Min(fullHealth, health + body.regen * dt);
+            if (alive) health = Mathf.Min(fullHealth, health + body.regen * dt);
             if (alive && burnLeft > 0f)
             {
                 burnLeft -= dt;
@@ -175,17 +162,9 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeStunned = true, canBeFrozen = true;
 
-        public void SetStun(float duration)
-        {
-            if (canBeStunned) Enter(new StunState { stunDuration = duration }, InterruptPriority.Stun);
-        }
-
-        public void SetFrozen(float duration)
-        {
-            if (canBeFrozen) Enter(new FrozenState { stunDuration = duration }, InterruptPriority.Frozen);
-        }
+        public void SetStun(float duration) => Enter(new StunState { stunDuration = duration }, InterruptPriority.Stun);
+        public void SetFrozen(float duration) => Enter(new FrozenState { stunDuration = duration }, InterruptPriority.Frozen);
 
         // Only a state that this priority may interrupt is replaced ("Body" when unset); the idle
         // machines idle then.

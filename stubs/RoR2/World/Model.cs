@@ -89,10 +89,7 @@ namespace RoR2
     public class ItemDisplayRuleSet : ScriptableObject
     {
         [Serializable]
-        public struct KeyAssetRuleGroup
-        {
-            public UnityEngine.Object keyAsset;
-        }
+        public struct KeyAssetRuleGroup { }
 
         public KeyAssetRuleGroup[] keyAssetRuleGroups = new KeyAssetRuleGroup[0];
     }

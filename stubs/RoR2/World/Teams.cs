@@ -1,12 +1,9 @@
 // Stand-in for the game's teams: TeamIndex, TeamMask, TeamComponent and TeamFilter.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
 using UnityEngine;
 
 namespace RoR2
 {
-    public enum TeamIndex : sbyte { None = -1, Neutral = 0, Player, Monster, Lunar, Void, Count }
+    public enum TeamIndex : sbyte { None = -1, Player, Monster, Count }
 
     public struct TeamMask
     {
@@ -26,16 +23,7 @@ namespace RoR2
 
     public class TeamComponent : MonoBehaviour
     {
-        private static readonly List<TeamComponent> instances = new List<TeamComponent>();
         public TeamIndex teamIndex = TeamIndex.None;
-
-        private void OnEnable() => instances.Add(this);
-        private void OnDisable() => instances.Remove(this);
-
-        public static ReadOnlyCollection<TeamComponent> GetTeamMembers(TeamIndex teamIndex)
-        {
-            return instances.Where(t => t.teamIndex == teamIndex).ToList().AsReadOnly();
-        }
 
         public static TeamIndex GetObjectTeam(GameObject gameObject)
         {

@@ -12,25 +12,25 @@ namespace RockLeeMod.Modules.BaseStates
     {
         protected int swingIndex;
 
-        protected string hitboxGroupName = "MeleeGroup";
-        protected DamageTypeCombo damageType = DamageTypeCombo.GenericPrimary;
-        protected float damageCoefficient = 2f;
-        protected float procCoefficient = 1f;
-        protected float pushForce = 300f;
-        protected Vector3 bonusForce = Vector3.zero;
+        protected string hitboxGroupName;
+        protected DamageTypeCombo damageType;
+        protected float damageCoefficient;
+        protected float procCoefficient;
+        protected float pushForce;
+        protected Vector3 bonusForce;
 
         // The window and the early exit are shares of the duration, so they scale with it.
-        protected float baseDuration = 1f;
-        protected float attackStartPercentTime = 0.2f;
-        protected float attackEndPercentTime = 0.4f;
-        protected float earlyExitPercentTime = 0.6f;
+        protected float baseDuration;
+        protected float attackStartPercentTime;
+        protected float attackEndPercentTime;
+        protected float earlyExitPercentTime;
 
-        protected float hitStopDuration = 0.012f;
-        protected float hitHopVelocity = 4f;
+        protected float hitStopDuration;
+        protected float hitHopVelocity;
         // Camera kick and swing effect; nothing here applies them.
         protected float attackRecoil;
-        protected string muzzleString = "MeleeHitbox";
-        protected string playbackRateParam = "Slash.playbackRate";
+        protected string muzzleString;
+        protected string playbackRateParam;
 
         // Seconds into the swing. It stands still during hit stop, and the window waits with it.
         protected float stopwatch;
@@ -60,7 +60,6 @@ namespace RockLeeMod.Modules.BaseStates
             // The animation is fitted to the duration, so it plays once that is known.
             PlayAttackAnimation();
 
-            Transform modelTransform = GetModelTransform();
             attack = new OverlapAttack
             {
                 attacker = gameObject,
@@ -72,7 +71,7 @@ namespace RockLeeMod.Modules.BaseStates
                 pushAwayForce = pushForce,
                 forceVector = bonusForce,
                 isCrit = RollCrit(),
-                hitBoxGroup = modelTransform ? Array.Find(modelTransform.GetComponents<HitBoxGroup>(), group => group.groupName == hitboxGroupName) : null
+                hitBoxGroup = Array.Find(GetModelTransform().GetComponents<HitBoxGroup>(), group => group.groupName == hitboxGroupName)
             };
         }
 

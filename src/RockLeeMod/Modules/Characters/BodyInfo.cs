@@ -11,24 +11,24 @@ namespace RockLeeMod.Modules.Characters
         public string subtitleNameToken;
 
         public Texture characterPortrait;
-        public Color bodyColor = Color.white;
-        public float sortPosition = 100f;
+        public Color bodyColor;
+        public float sortPosition;
 
         public GameObject crosshair;
         public GameObject podPrefab;
 
-        public float maxHealth = 100f;
+        public float maxHealth;
         public float healthGrowth;
-        public float healthRegen = 1f;
+        public float healthRegen;
         public float regenGrowth;
-        public float damage = 12f;
+        public float damage;
         public float damageGrowth;
-        public float moveSpeed = 7f;
+        public float moveSpeed;
         public float armor;
-        public int jumpCount = 1;
+        public int jumpCount;
 
-        // When set, the growth values above are replaced by the usual share of the base values.
-        public bool autoCalculateLevelStats = true;
+        // The survivor leaves it false, so the growth values above are used as they are.
+        public bool autoCalculateLevelStats;
     }
 
     public class CustomRendererInfo

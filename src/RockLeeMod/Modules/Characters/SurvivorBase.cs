@@ -9,8 +9,6 @@ namespace RockLeeMod.Modules.Characters
     // setup is left to the survivor, which calls each one itself in its own order.
     public abstract class SurvivorBase<T> where T : SurvivorBase<T>
     {
-        public static T instance { get; private set; }
-
         public abstract string assetBundleName { get; }
         public abstract string bodyName { get; }
         public abstract string masterName { get; }
@@ -30,9 +28,9 @@ namespace RockLeeMod.Modules.Characters
         public abstract CharacterModel prefabCharacterModel { get; protected set; }
         public abstract GameObject displayPrefab { get; protected set; }
 
+        // The plug-in's entry point.
         public void Initialize()
         {
-            instance = (T)this;
             InitializeCharacter();
         }
 
