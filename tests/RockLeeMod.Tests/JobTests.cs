@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using RockLeeMod.Survivors.Lee;
 using RockLeeMod.Survivors.Lee.Components;
@@ -93,7 +94,7 @@ namespace RockLeeMod.Tests
             Assert.True(Enemy().transform.position.y > 1.5f);
         }
 
-        private static Transform[] Rings() => Object.FindObjectsOfType<Transform>().Where(t => t.name == "LeeWindRing").ToArray();
+        private static Transform[] Rings() => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "LeeWindRing").ToArray();
 
         [Fact]
         public void DancingLeaf_ReadyOnlyWithATargetThenKicksItSkyward()
@@ -118,6 +119,12 @@ namespace RockLeeMod.Tests
             Assert.True(Lee.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
             Play("wait 0.4");
             Assert.True(Lee.transform.position.z < -2f);
+
+            // On a wall it dashes along the wall.
+            var p = Lee.transform.position;
+            Play("wait 1", FormattableString.Invariant($"wall {p.x + 2f} 4 {p.z} 1 8 40"), "move 1 0", "tap jump", "wait 0.3", "move 0 1", "wait 0.3", "tap utility", "wait 0.06");
+            Assert.True(Get<SurvivorFramework.Movement.SurfaceWalker>().onWall);
+            Assert.Equal(30f, Lee.characterMotor.velocity.z, 0);
         }
 
         [Fact]
