@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace RockLeeMod.Tests
@@ -8,15 +9,15 @@ namespace RockLeeMod.Tests
     // a value edited there holds on the next run, within its range.
     public class ConfigTests
     {
-        private static string Run(string folder)
+        private static string Run(string folder, params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(System.AppContext.BaseDirectory, "Example.dll") + "\"")
             {
                 WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true,
             };
             using var process = Process.Start(start);
-            process.StandardInput.WriteLine("wait 1");
-            process.StandardInput.WriteLine("status");
+            foreach (var command in new[] { "wait 1" }.Concat(commands).Append("status"))
+                process.StandardInput.WriteLine(command);
             process.StandardInput.Close();
             var output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
@@ -24,7 +25,7 @@ namespace RockLeeMod.Tests
         }
 
         [Fact]
-        public void Config_DefaultsAreWrittenAndAnEditedMoveSpeedHoldsWithinItsRange()
+        public void Config_DefaultsAreWrittenAndEditedValuesHoldWithinTheirRange()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             Assert.Contains("move 8.5 ", Run(folder));
@@ -33,8 +34,10 @@ namespace RockLeeMod.Tests
             Assert.Contains("Move Speed = 8.5", text);
             Assert.Contains("Unlock All Gates = false", text);
 
-            File.WriteAllText(file, text.Replace("Move Speed = 8.5", "Move Speed = 12"));
-            Assert.Contains("move 12 ", Run(folder));
+            File.WriteAllText(file, text.Replace("Move Speed = 8.5", "Move Speed = 12").Replace("Gate Key = F", "Gate Key = G"));
+            var output = Run(folder, "down G", "wait 0.6", "up G");
+            Assert.Contains("buff +bdLeeGate1", output);
+            Assert.Contains("move 13.2 ", output);
             File.WriteAllText(file, text.Replace("Move Speed = 8.5", "Move Speed = 30"));
             Assert.Contains("move 16 ", Run(folder));
         }
