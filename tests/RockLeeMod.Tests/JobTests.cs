@@ -167,6 +167,8 @@ namespace RockLeeMod.Tests
             Assert.Equal(56f, Get<ResourcePool>().current, 0);
             Assert.True(Lee.HasBuff(LeeGates.gateBuffs[1]));
             Assert.Equal(speed * 1.1f, Lee.moveSpeed, 2);
+            Assert.Equal(12f * 1.1f, Lee.damage, 2);
+            Assert.Equal(1.05f, Lee.attackSpeed, 2);
             Play("tap F", "wait 0.1", "tap F", "wait 0.1");
             Assert.Equal(0, forms.ActiveForm);
             Assert.True(Lee.HasBuff(LeeGates.tornMuscles));
@@ -185,7 +187,10 @@ namespace RockLeeMod.Tests
             Assert.True(Get<ResourcePool>().current < chakra - 19f);
             Play("wait 3");
             Assert.Contains(hits, h => h.victimBody == Enemy() && h.damageDealt >= 12f * 12f);
-            Assert.Equal(0, Get<LeeGateTechnique>().Skill.stock);
+            // The HUD's technique icon shows the tier's technique and counts its cooldown down.
+            var icon = host.hud.mainContainer.GetComponentsInChildren<RoR2.UI.SkillIcon>().Single(i => i.targetSkill == Get<LeeGateTechnique>().Skill);
+            Assert.Equal("texLeeFrontLotusIcon", icon.iconImage.sprite.name);
+            Assert.InRange(int.Parse(icon.cooldownText.text), 6, 8);
         }
 
         [Fact]
