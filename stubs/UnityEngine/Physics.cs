@@ -39,7 +39,8 @@ internal struct Box
         return c + r * new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z));
     }
     private Vector3[] Axes => new[] { r * Vector3.right, r * Vector3.up, r * Vector3.forward };
-    private float Reach(Vector3 ax) => Mathf.Abs(Vector3.Dot(Axes[0], ax)) * h.x + Mathf.Abs(Vector3.Dot(Axes[1], ax)) * h.y + Mathf.Abs(Vector3.Dot(Axes[2], ax)) * h.z;
+    // How far the box reaches along an axis, from its own axes.
+    private float Reach(Vector3[] own, Vector3 ax) => Mathf.Abs(Vector3.Dot(own[0], ax)) * h.x + Mathf.Abs(Vector3.Dot(own[1], ax)) * h.y + Mathf.Abs(Vector3.Dot(own[2], ax)) * h.z;
 
     // Separating axis test over the face normals of both boxes and their cross products.
     public bool Overlaps(Box o)
@@ -47,7 +48,7 @@ internal struct Box
         Box me = this;
         Vector3[] a = Axes, b = o.Axes;
         return a.Concat(b).Concat(a.SelectMany(x => b.Select(y => Vector3.Cross(x, y))))
-            .All(ax => ax.sqrMagnitude < 1e-8f || Mathf.Abs(Vector3.Dot(o.c - me.c, ax)) <= me.Reach(ax) + o.Reach(ax));
+            .All(ax => ax.sqrMagnitude < 1e-8f || Mathf.Abs(Vector3.Dot(o.c - me.c, ax)) <= me.Reach(a, ax) + o.Reach(b, ax));
     }
 }
 
