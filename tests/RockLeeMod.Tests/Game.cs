@@ -36,8 +36,14 @@ namespace RockLeeMod.Tests
             host = new Host(output);
         }
 
-        // A test fails on any exception the engine caught inside the mod's messages.
-        public void Dispose() => Assert.DoesNotContain("Exception", errors.ToString());
+        // A test fails on any exception the engine caught inside the mod's messages. A test that turns
+        // Unlock All Gates on leaves it off for the next.
+        public void Dispose()
+        {
+            if (Survivors.Lee.LeeConfig.UnlockAllGates.Value)
+                Survivors.Lee.LeeConfig.UnlockAllGates.Value = false;
+            Assert.DoesNotContain("Exception", errors.ToString());
+        }
 
         protected CharacterBody Lee => host.lee;
 
@@ -56,6 +62,13 @@ namespace RockLeeMod.Tests
 
         protected string State(string machine, CharacterBody body = null) =>
             EntityStateMachine.FindByCustomName((body ?? Lee).gameObject, machine).state?.GetType().Name;
+
+        // The clip last played on Lee's full-body animator layer.
+        protected string Clip()
+        {
+            var animator = Lee.modelLocator.modelTransform.GetComponent<Animator>();
+            return animator.GetPlayedState(animator.GetLayerIndex("FullBody, Override"));
+        }
 
         // Holds the gate key long enough to open the next gate.
         protected void OpenGate() => Play("down F", "wait 0.6", "up F", "wait 0.1");

@@ -207,23 +207,16 @@ namespace RockLeeMod.Tests
         public void Guard_MorningPeacockStopsProjectilesFromTheFrontThroughTheDamageHook()
         {
             LeeConfig.UnlockAllGates.Value = true;
-            try
+            Play("wait 0.6", "aim 0 0 1");
+            for (var g = 0; g < 6; g++)
             {
-                Play("wait 0.6", "aim 0 0 1");
-                for (var g = 0; g < 6; g++)
-                {
-                    Get<ResourcePool>().current = 100f;
-                    OpenGate();
-                }
-                var events = Play("tap V", "wait 0.3");
-                Assert.Contains("Lee Body -> LeeMorningPeacock", events);
-                Assert.Equal(0f, ShotFrom(2f));
-                Assert.True(ShotFrom(-2f) > 0f);
+                Get<ResourcePool>().current = 100f;
+                OpenGate();
             }
-            finally
-            {
-                LeeConfig.UnlockAllGates.Value = false;
-            }
+            var events = Play("tap V", "wait 0.3");
+            Assert.Contains("Lee Body -> LeeMorningPeacock", events);
+            Assert.Equal(0f, ShotFrom(2f));
+            Assert.True(ShotFrom(-2f) > 0f);
         }
 
         // An enemy projectile hitting Lee from that far ahead (behind, when negative); the health it took.
@@ -244,8 +237,7 @@ namespace RockLeeMod.Tests
             Lee.healthComponent.TakeDamage(new DamageInfo { damage = 10000f, position = Lee.corePosition });
             Play("wait 3");
             Assert.Equal("LeeDeath", State("Body"));
-            var animator = Lee.modelLocator.modelTransform.GetComponent<Animator>();
-            Assert.Equal("Death", animator.GetPlayedState(animator.GetLayerIndex("FullBody, Override")));
+            Assert.Equal("Death", Clip());
             Assert.True(Lee);
         }
 

@@ -36,55 +36,41 @@ namespace RockLeeMod.Tests
             Assert.Equal(4, Forms.ActiveForm);
 
             LeeConfig.UnlockAllGates.Value = true;
-            try
+            // Holding the key charges 18 chakra meanwhile, short of gate V's 20.
+            chakra.current = 0f;
+            OpenGate();
+            Assert.Equal(4, Forms.ActiveForm);
+            for (var g = 0; g < 4; g++)
             {
-                // Holding the key charges 18 chakra meanwhile, short of gate V's 20.
-                chakra.current = 0f;
-                OpenGate();
-                Assert.Equal(4, Forms.ActiveForm);
-                for (var g = 0; g < 4; g++)
-                {
-                    chakra.current = 100f;
-                    OpenGate();
-                }
-                Assert.Equal(7, Forms.ActiveForm);
-                Play("wait 2.5");
                 chakra.current = 100f;
                 OpenGate();
-                Assert.Equal(8, Forms.ActiveForm);
             }
-            finally
-            {
-                LeeConfig.UnlockAllGates.Value = false;
-            }
+            Assert.Equal(7, Forms.ActiveForm);
+            Play("wait 2.5");
+            chakra.current = 100f;
+            OpenGate();
+            Assert.Equal(8, Forms.ActiveForm);
         }
 
         [Fact]
         public void Drain_OnlyGateEightsShareKills()
         {
             LeeConfig.UnlockAllGates.Value = true;
-            try
+            Play("wait 0.6");
+            for (var g = 0; g < 7; g++)
             {
-                Play("wait 0.6");
-                for (var g = 0; g < 7; g++)
-                {
-                    Get<ResourcePool>().current = 100f;
-                    OpenGate();
-                }
-                Play("wait 10");
-                Assert.Equal(7, Forms.ActiveForm);
-                Assert.True(Lee.healthComponent.alive);
-                Assert.True(Lee.healthComponent.health < 2f);
                 Get<ResourcePool>().current = 100f;
                 OpenGate();
-                Play("wait 1");
-                Assert.False(Lee.healthComponent.alive);
-                Assert.Equal("LeeDeath", State("Body"));
             }
-            finally
-            {
-                LeeConfig.UnlockAllGates.Value = false;
-            }
+            Play("wait 10");
+            Assert.Equal(7, Forms.ActiveForm);
+            Assert.True(Lee.healthComponent.alive);
+            Assert.True(Lee.healthComponent.health < 2f);
+            Get<ResourcePool>().current = 100f;
+            OpenGate();
+            Play("wait 1");
+            Assert.False(Lee.healthComponent.alive);
+            Assert.Equal("LeeDeath", State("Body"));
         }
 
         [Fact]
@@ -149,12 +135,10 @@ namespace RockLeeMod.Tests
         [Fact]
         public void Combo_ChoosesGroundStepAirSwingDashAttackOrAirChase()
         {
-            var animator = Lee.modelLocator.modelTransform.GetComponent<Animator>();
-            string Played() => animator.GetPlayedState(animator.GetLayerIndex("FullBody, Override"));
             Play("wait 0.6", "tap primary", "wait 0.1");
-            Assert.Equal("Combo1", Played());
+            Assert.Equal("Combo1", Clip());
             Play("wait 1", "tap jump", "wait 0.4", "tap primary", "wait 0.1");
-            Assert.Equal("AirCombo1", Played());
+            Assert.Equal("AirCombo1", Clip());
             Play("wait 1.5", "move 0 1", "sprint on", "wait 0.3", "tap primary", "wait 0.05");
             Assert.Equal("LeeDashAttack", State("Weapon"));
             Play("sprint off", "move 0 0", "wait 1");
@@ -190,11 +174,10 @@ namespace RockLeeMod.Tests
         [Fact]
         public void Dodge_FlipsByTheMoveInputAndBackWithNone()
         {
-            var animator = Lee.modelLocator.modelTransform.GetComponent<Animator>();
             Play("wait 0.6", "loadout utility 1", "aim 0 0 1", "tap utility", "wait 0.1");
-            Assert.Equal("DodgeB", animator.GetPlayedState(animator.GetLayerIndex("FullBody, Override")));
+            Assert.Equal("DodgeB", Clip());
             Play("wait 1", "move 1 0", "tap utility", "wait 0.1");
-            Assert.Equal("DodgeR", animator.GetPlayedState(animator.GetLayerIndex("FullBody, Override")));
+            Assert.Equal("DodgeR", Clip());
             Get<ResourcePool>().current = 10f;
             Play("wait 1", "tap utility", "wait 0.1");
             Assert.Equal("NinjaMain", State("Body"));
