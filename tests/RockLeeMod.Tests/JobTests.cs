@@ -235,7 +235,8 @@ namespace RockLeeMod.Tests
         {
             Play("wait 0.6");
             Lee.healthComponent.TakeDamage(new DamageInfo { damage = 10000f, position = Lee.corePosition });
-            Play("wait 3");
+            // Past the 4 s after which the game removes a dead body that its death state lets go.
+            Play("wait 5");
             Assert.Equal("LeeDeath", State("Body"));
             Assert.Equal("Death", Clip());
             Assert.True(Lee);
@@ -244,7 +245,14 @@ namespace RockLeeMod.Tests
         [Fact]
         public void AI_MonsterMasterRockLeeFightsThePlayer()
         {
-            var events = Play("ai 6 0", "wait 8");
+            var events = Play("ai 6 0", "wait 0.6");
+            // Holding C charges the player's chakra only; the AI's pool just regenerates.
+            var aiChakra = Enemy().GetComponent<ResourcePool>();
+            aiChakra.current = 10f;
+            Play("down C", "wait 1");
+            Assert.True(Get<NinjaChakra>().isCharging);
+            Assert.InRange(aiChakra.current, 0f, 15.1f);
+            events += Play("up C", "wait 7.4");
             Assert.Contains("AI1 Body -> NinjaMain", events);
             Assert.Contains(hits, h => h.attackerBody == Enemy() && h.victimBody == Lee);
         }

@@ -35,7 +35,8 @@ namespace SurvivorFramework.Ninja
         private void FixedUpdate()
         {
             bool alive = body.healthComponent.alive;
-            bool charging = alive && chargeKeyHeld();
+            // Only the owning player's copy reads the keys.
+            bool charging = alive && body.hasEffectiveAuthority && body.isPlayerControlled && chargeKeyHeld();
             if (charging) pool.Add(ChargeRate * Time.fixedDeltaTime);
             if (charging == isCharging) return;
             isCharging = charging;

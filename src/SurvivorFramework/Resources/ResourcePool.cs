@@ -37,7 +37,10 @@ namespace SurvivorFramework.Resources
                 bar = HudLines.Add(gameObject, displayName);
                 if (!bar) return;
                 fill = bar.AddComponent<UnityEngine.UI.Image>();
-                label = bar.AddComponent<UnityEngine.UI.Text>();
+                // The label has its own child object, as Unity allows one graphic per object.
+                var text = new GameObject("Label");
+                text.transform.SetParent(bar.transform, false);
+                label = text.AddComponent<UnityEngine.UI.Text>();
             }
             bar.name = displayName;
             fill.fillAmount = current / Max;
