@@ -83,7 +83,7 @@ namespace RockLeeMod.Example
             lee = master.SpawnBody(Vector3.zero, Quaternion.identity);
             labels[lee] = labels[lee.gameObject] = "Lee";
             leeBodies.Add(lee);
-            LocalUserManager.SetFirstLocalUser(new LocalUser { cachedMaster = master, cachedBody = lee });
+            LocalUserManager.SetFirstLocalUser(new LocalUser { cachedMaster = master });
             // The game's HUD builds its container and skill icons when it wakes; it follows the master's body.
             hud = new GameObject("HUD").AddComponent<HUD>();
             hud.targetMaster = master;

@@ -14,7 +14,6 @@ namespace RockLeeMod.Survivors.Lee.Components
         private static bool installed;
         private HUD hud;
         private SkillIcon icon;
-        private Text key;
         private GameObject bodyObject;
         private LeeGateTechnique technique;
 
@@ -44,7 +43,6 @@ namespace RockLeeMod.Survivors.Lee.Components
             binder.icon.iconImage = iconObject.AddComponent<Image>();
             binder.icon.cooldownText = Part(iconObject, "CooldownText").AddComponent<Text>();
             binder.icon.stockText = Part(iconObject, "StockText").AddComponent<Text>();
-            binder.key = Part(iconObject, "KeyText").AddComponent<Text>();
             iconObject.SetActive(false);
         }
 
@@ -63,9 +61,6 @@ namespace RockLeeMod.Survivors.Lee.Components
             {
                 bodyObject = target;
                 technique = target ? target.GetComponent<LeeGateTechnique>() : null;
-                // The label is read when a body is bound, so a key changed in the config shows
-                // from the next body on.
-                key.text = technique ? SurvivorFramework.UI.NinjaKeyHints.KeyLabel(LeeConfig.TechniqueKey.Value.MainKey) : "";
             }
             GenericSkill skill = technique ? technique.Skill : null;
             icon.targetSkill = skill;

@@ -6,7 +6,7 @@
 //   prefab NAME | FIELDS: a prefab's root object. object NAME | in PARENT | FIELDS: an object of the last
 //   prefab, under its object named PARENT (under the root without 'in').
 // Object fields, all optional: pos X Y Z; scale X Y Z; layer N; skinned MAT (a SkinnedMeshRenderer);
-//   capsule CX CY CZ R H DIR (a CapsuleCollider: centre, radius, height, axis 0 x, 1 y, 2 z);
+//   capsule CX CY CZ R H (an upright CapsuleCollider: centre, radius, height);
 //   animator LAYER; LAYER; ... (an Animator with these layer names); locate [KEY] (listed in the root's
 //   ChildLocator under KEY, or under its own name).
 // Prefabs are built under Engine.PrefabRoot, so none of their components runs.
@@ -75,7 +75,7 @@ public class AssetBundle : Object
                 case "animator": g.AddComponent<Animator>().layerNames = f.Value.Split(';').Select(s => s.Trim()).ToArray(); break;
                 case "capsule":
                     var c = g.AddComponent<CapsuleCollider>();
-                    (c.center, c.radius, c.height, c.direction) = (v, n[3], n[4], (int)n[5]);
+                    (c.center, c.radius, c.height) = (v, n[3], n[4]);
                     break;
                 case "locate":
                     ChildLocator loc = root.GetComponent<ChildLocator>() ?? root.AddComponent<ChildLocator>();

@@ -22,13 +22,13 @@ public static class Engine
     // Prefabs live under this inactive object, so nothing on them runs.
     public static Transform PrefabRoot => prefabRoot ??= new GameObject("PrefabRoot") { self = false }.transform;
 
-    // One fixed step: Start where due, FixedUpdate, Update and LateUpdate, then the destroys that are due.
+    // One fixed step: Start where due, FixedUpdate and Update, then the destroys that are due.
     public static void Step()
     {
         Time.deltaTime = Time.fixedDeltaTime = 0.02f;
         Time.time = ++steps * 0.02f;
         live.RemoveAll(b => b.destroyed);
-        foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate" })
+        foreach (string message in new[] { "FixedUpdate", "Update" })
         {
             foreach (Behaviour b in live.ToArray())
             {
@@ -174,7 +174,7 @@ public static class Engine
         }
     }
 
-    // Lists, arrays, dictionaries, structs and [Serializable] classes are copied; other objects shared.
+    // Lists, arrays, structs and [Serializable] classes are copied; other objects shared.
     private static object Copy(object v, Dictionary<Object, Object> map, int depth)
     {
         Type type = v?.GetType();
@@ -196,13 +196,6 @@ public static class Engine
                     nl.Add(Copy(x, map, depth));
                 }
                 return nl;
-            case IDictionary d when type.IsGenericType:
-                var nd = (IDictionary)Activator.CreateInstance(type);
-                foreach (DictionaryEntry e in d)
-                {
-                    nd[Copy(e.Key, map, depth)] = Copy(e.Value, map, depth);
-                }
-                return nd;
         }
         if (v == null || type.IsPrimitive || type.IsEnum || v is string || v is Type || v is Delegate || depth > 10 || !type.IsValueType && !type.IsSerializable)
         {

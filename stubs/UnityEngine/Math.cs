@@ -2,6 +2,8 @@
 using System;
 using F = System.MathF;
 
+#pragma warning disable CS0660, CS0661
+
 namespace UnityEngine;
 
 [Serializable]
@@ -77,8 +79,6 @@ public struct Vector3
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-    public override bool Equals(object o) => o is Vector3 v && v == this;
-    public override int GetHashCode() => (x, y, z).GetHashCode();
 }
 
 [Serializable]
@@ -96,15 +96,11 @@ public struct Quaternion
 
     // The engine turns about z first, then x, then y.
     public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-    // Yaw and pitch turn forward onto the direction; a roll about it then brings up as near the given up as it goes.
-    public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+    // Yaw and pitch turn forward onto the direction, which keeps up as near world up as it goes.
+    public static Quaternion LookRotation(Vector3 forward)
     {
         Vector3 f = forward.normalized;
-        Quaternion q = Euler(-F.Asin(f.y) * Mathf.Rad2Deg, F.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0f);
-        Vector3 u = Vector3.ProjectOnPlane(up, f), u0 = q * Vector3.up;
-        float roll = Vector3.Angle(u0, u) * (Vector3.Dot(f, Vector3.Cross(u0, u)) < 0f ? -1f : 1f);
-        return f == Vector3.zero ? identity : u.sqrMagnitude < 1e-10f ? q : AngleAxis(roll, f) * q;
+        return f == Vector3.zero ? identity : Euler(-F.Asin(f.y) * Mathf.Rad2Deg, F.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0f);
     }
     public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;

@@ -175,13 +175,7 @@ public class MonoBehaviour : Behaviour
 
 public class ScriptableObject : Object
 {
-    public static T CreateInstance<T>() where T : ScriptableObject
-    {
-        var o = (T)Activator.CreateInstance(typeof(T), true);
-        Engine.Message(typeof(T), "Awake")?.Invoke(o, null);
-        Engine.Message(typeof(T), "OnEnable")?.Invoke(o, null);
-        return o;
-    }
+    public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
 }
 
 public static class Time

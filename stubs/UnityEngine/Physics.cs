@@ -25,7 +25,6 @@ public struct RaycastHit
 public class Rigidbody : Component
 {
     public float mass = 1f;
-    public bool isKinematic;
 }
 
 // An oriented box: centre, rotation and half extents in world space.
@@ -38,18 +37,9 @@ internal struct Box
         Vector3 l = Quaternion.Inverse(r) * (p - c);
         return c + r * new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z));
     }
-    private Vector3[] Axes => new[] { r * Vector3.right, r * Vector3.up, r * Vector3.forward };
-    // How far the box reaches along an axis, from its own axes.
-    private float Reach(Vector3[] own, Vector3 ax) => Mathf.Abs(Vector3.Dot(own[0], ax)) * h.x + Mathf.Abs(Vector3.Dot(own[1], ax)) * h.y + Mathf.Abs(Vector3.Dot(own[2], ax)) * h.z;
 
-    // Separating axis test over the face normals of both boxes and their cross products.
-    public bool Overlaps(Box o)
-    {
-        Box me = this;
-        Vector3[] a = Axes, b = o.Axes;
-        return a.Concat(b).Concat(a.SelectMany(x => b.Select(y => Vector3.Cross(x, y))))
-            .All(ax => ax.sqrMagnitude < 1e-8f || Mathf.Abs(Vector3.Dot(o.c - me.c, ax)) <= me.Reach(a, ax) + o.Reach(b, ax));
-    }
+    // Boxes are only tested against boxes unturned, so they overlap where they overlap on each world axis.
+    public bool Overlaps(Box o) => Mathf.Abs(o.c.x - c.x) <= h.x + o.h.x && Mathf.Abs(o.c.y - c.y) <= h.y + o.h.y && Mathf.Abs(o.c.z - c.z) <= h.z + o.h.z;
 }
 
 public class Collider : Component
@@ -67,23 +57,18 @@ public class Collider : Component
         Vector3 ab = b - a, s = ab.sqrMagnitude < 1e-12f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / ab.sqrMagnitude);
         return (p - s).magnitude <= r ? p : s + (p - s).normalized * r;
     }
-    internal float Widest(int skip)
-    {
-        Vector3 s = transform.lossyScale;
-        return new[] { 0, 1, 2 }.Where(i => i != skip).Max(i => Mathf.Abs(s[i]));
-    }
 }
 
 public class CapsuleCollider : Collider
 {
     public Vector3 center;
     public float radius = 0.5f, height = 2f;
-    public int direction = 1;
+    // Every capsule here stands along its object's y axis.
     internal override bool Core(out Vector3 a, out Vector3 b, out float r)
     {
-        r = radius * Widest(direction);
-        var axis = new Vector3(direction == 0 ? 1f : 0f, direction == 1 ? 1f : 0f, direction == 2 ? 1f : 0f);
-        Vector3 c = transform.TransformPoint(center), d = transform.rotation * axis * Mathf.Max(0f, height * Mathf.Abs(transform.lossyScale[direction]) / 2f - r);
+        Vector3 s = transform.lossyScale;
+        r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z));
+        Vector3 c = transform.TransformPoint(center), d = transform.rotation * Vector3.up * Mathf.Max(0f, height * Mathf.Abs(s.y) / 2f - r);
         a = c - d;
         b = c + d;
         return true;

@@ -26,23 +26,21 @@ public class Texture : Object
 
 public class Texture2D : Texture
 {
-    [SerializeField] private Color[] pixels;
     public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = true)
     {
-        (this.width, this.height, pixels) = (width, height, new Color[width * height]);
+        (this.width, this.height) = (width, height);
     }
-    public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
+    // Nothing is drawn, so the pixels are not kept.
+    public void SetPixel(int x, int y, Color color) { }
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 }
 
 public class Sprite : Object { }
 
-// Colours keyed by Shader.PropertyToID, as a renderer's per-object overrides.
-[Serializable]
+// A renderer's per-object overrides; nothing is drawn, so none is kept.
 public class MaterialPropertyBlock
 {
-    [SerializeField] internal Dictionary<int, Color> values = new Dictionary<int, Color>();
-    public void SetColor(int nameID, Color value) => values[nameID] = value;
+    public void SetColor(int nameID, Color value) { }
 }
 
 public class Material : Object
@@ -58,10 +56,7 @@ public class Renderer : Component
     public bool receiveShadows = true;
     public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
     public Material sharedMaterial;
-    [SerializeField] private MaterialPropertyBlock block = new MaterialPropertyBlock();
-
-    // The block is copied, as in the engine.
-    public void SetPropertyBlock(MaterialPropertyBlock properties) => block.values = new Dictionary<int, Color>(properties.values);
+    public void SetPropertyBlock(MaterialPropertyBlock properties) { }
 }
 
 public class SkinnedMeshRenderer : Renderer { }

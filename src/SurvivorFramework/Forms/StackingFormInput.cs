@@ -10,7 +10,7 @@ namespace SurvivorFramework.Forms
         public Func<bool> keyHeld;
         public Func<int, bool> isUnlocked;
         public float openHoldSeconds;
-        // Plain value: the second tap must end within 0.35 s of the first.
+        // The second tap must end within this many seconds of the first.
         private const float DoubleTapSeconds = 0.35f;
         public event Action<int> onRequested;
 

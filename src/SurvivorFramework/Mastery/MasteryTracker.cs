@@ -8,7 +8,7 @@ namespace SurvivorFramework.Mastery
     // the body for its life.
     public class MasteryTracker : MonoBehaviour
     {
-        // Plain value: every 15 s spent in a form raises its level by one.
+        // Every 15 s spent in a form raises its level by one.
         private const float SecondsPerLevel = 15f;
         // Indexed by form; level 0 means the form is still locked.
         private readonly List<int> levels = new List<int>();

@@ -7,7 +7,7 @@ namespace SurvivorFramework.Movement
     // a dash along the wall takes over the velocity until it ends or the wall gives out.
     public class SurfaceWalker : MonoBehaviour
     {
-        // Plain values: a wall within 0.6 m of the body's side holds it, a surface tilted more
+        // A wall within 0.6 m of the body's side holds it, a surface tilted more
         // than about 17 degrees from vertical is not a wall, and after a release the body needs
         // 0.3 s before it can stick again.
         private const float Reach = 0.6f;

@@ -11,7 +11,7 @@ namespace SurvivorFramework.Ninja
     // pose plays. The HUD shows which key does it.
     public class NinjaChakra : MonoBehaviour
     {
-        // Plain value: charging adds 25 chakra per second on top of the pool's own regeneration.
+        // Charging adds 25 chakra per second on top of the pool's own regeneration.
         private const float ChargeRate = 25f;
 
         public Func<bool> chargeKeyHeld;

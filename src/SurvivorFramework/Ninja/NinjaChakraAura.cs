@@ -8,7 +8,7 @@ namespace SurvivorFramework.Ninja
     // charges chakra, at PassiveOpacity while its passive cause holds, and not at all otherwise.
     public class NinjaChakraAura : MonoBehaviour
     {
-        // Plain value: the passive aura shows at 35% opacity.
+        // The passive aura shows at 35% opacity.
         public static float PassiveOpacity = 0.35f;
 
         public Func<bool> passive;

@@ -9,7 +9,7 @@ namespace SurvivorFramework.Ninja
     // wall-running, a charged ground jump and the fall pose.
     public class NinjaMain : GenericCharacterMain
     {
-        // Plain values: holding jump 0.5 s on the ground gives the full charge, which jumps with
+        // Holding jump 0.5 s on the ground gives the full charge, which jumps with
         // 60% more upward speed; a primary strike keeps 40% of the movement; a wall jump pushes
         // 10 m/s away from the wall.
         private const float ChargeJumpSeconds = 0.5f;
@@ -126,7 +126,7 @@ namespace SurvivorFramework.Ninja
     // The Body machine's spawn state: the body arrives in a puff of smoke, then takes control.
     public class NinjaSpawnSmoke : BaseState
     {
-        // Plain value: half a second in the puff before the main state.
+        // Half a second in the puff before the main state.
         private const float Duration = 0.5f;
 
         public override void OnEnter()

@@ -8,7 +8,7 @@ namespace SurvivorFramework.Resources
     public class ResourcePool : MonoBehaviour
     {
         public string displayName = "Resource";
-        // Plain values: a pool of 100 that starts full and regenerates 5 per second.
+        // A pool of 100 that starts full and regenerates 5 per second.
         private const float Max = 100f;
         private const float Regeneration = 5f;
         public float current = Max;

@@ -82,11 +82,10 @@ namespace RoR2.ContentManagement
             RoR2Application.onLoad?.Invoke();
         }
 
-        // The coroutines run to their end at once, nested ones included.
+        // The coroutines run to their end at once.
         private static void Drain(IEnumerator routine)
         {
-            while (routine != null && routine.MoveNext())
-                if (routine.Current is IEnumerator inner) Drain(inner);
+            while (routine.MoveNext()) { }
         }
     }
 }

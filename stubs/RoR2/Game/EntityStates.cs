@@ -28,7 +28,6 @@ namespace EntityStates
         public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
-        public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
         public T GetComponent<T>() where T : Component => outer ? outer.GetComponent<T>() : null;
@@ -199,16 +198,5 @@ namespace EntityStates
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
     }
 
-    public class SpawnTeleporterState : BaseState
-    {
-        public static float duration = 2f;
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (fixedAge >= duration) outer.SetNextStateToMain();
-        }
-
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
-    }
+    public class SpawnTeleporterState : BaseState { }
 }

@@ -51,7 +51,7 @@ namespace RoR2
         {
             var go = Prefab(name);
             Capsule(go, 0f);
-            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<Rigidbody>();
             var body = go.AddComponent<CharacterBody>();
             body.baseMaxHealth = maxHealth;
             body.baseMoveSpeed = moveSpeed;

@@ -42,10 +42,9 @@ namespace RoR2
     {
         public bool isUIFocused;
         public CharacterMaster cachedMaster;
-        private CharacterBody body;
 
-        // With a master it follows the master's current body, as the game's does.
-        public CharacterBody cachedBody { get => cachedMaster ? cachedMaster.GetBody() : body; set => body = value; }
+        // It follows the master's current body, as the game's does.
+        public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
     }
 
     public static class LocalUserManager

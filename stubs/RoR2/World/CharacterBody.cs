@@ -9,7 +9,7 @@ namespace RoR2
     public class CharacterBody : MonoBehaviour
     {
         [Flags]
-        public enum BodyFlags { None = 0, IgnoreFallDamage = 1, SprintAnyDirection = 2 }
+        public enum BodyFlags { IgnoreFallDamage = 1, SprintAnyDirection = 2 }
 
         public static readonly List<CharacterBody> readOnlyInstancesList = new List<CharacterBody>();
         // Stand-in extra: lets the host print each buff stack gained or lost.
@@ -33,7 +33,6 @@ namespace RoR2
         public float maxHealth, regen, damage, moveSpeed, attackSpeed, armor, crit, jumpPower, acceleration, aimTimer;
         public int maxJumpCount;
 
-        public CharacterMaster master => masterObject ? masterObject.GetComponent<CharacterMaster>() : null;
         public bool isPlayerControlled => masterObject && masterObject.GetComponent<PlayerCharacterMasterController>();
         public bool hasEffectiveAuthority => true;
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
@@ -118,7 +117,6 @@ namespace RoR2
         {
             statsDirty = false;
             var args = new R2API.RecalculateStatsAPI.StatHookEventArgs();
-            if (HasBuff(RoR2Content.Buffs.Slow50)) args.moveSpeedReductionMultAdd += 0.5f;
             R2API.RecalculateStatsAPI.Raise(this, args);
             float l = level - 1f;
             float oldMax = maxHealth;
