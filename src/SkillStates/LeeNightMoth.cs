@@ -51,8 +51,9 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             // copy, not only the owner's.
             if (!launched && t >= LaunchAt) { launched = true; LeeFx.Impact(characterBody.footPosition, 4f); }
             if (!isAuthority || !characterMotor) return;
-            // Velocity is zeroed every tick, so during the move all travel comes from root motion.
-            characterMotor.velocity = Vector3.zero;
+            // Velocity is zeroed every tick until the surge ends, so all travel comes from root motion
+            // and the carry-through set after it is kept.
+            if (!spent) characterMotor.velocity = Vector3.zero;
             if (characterDirection) characterDirection.forward = new Vector3(dir.x, 0f, dir.z).normalized;
             // Until launch the direction keeps following the aim; from launch on it is locked.
             if (!launched) { dir = GetAimRay().direction; return; }
