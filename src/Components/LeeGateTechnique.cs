@@ -52,7 +52,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             : gate == 6 ? 3 : gate == 7 ? 4 : 5;
 
         public GenericSkill Skill => skill;
-        public int Tier => TierFor(forms ? forms.ActiveForm : LeeGateTechnique.None);
+        public int Tier => TierFor(forms ? forms.ActiveForm : None);
 
         private void Start()
         {

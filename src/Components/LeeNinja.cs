@@ -43,7 +43,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             chakra.chargeKeyHeld = () =>
             {
                 // Charging through the gate input also counts.
-                var input = GetComponent<SurvivorFramework.Forms.StackingFormInput>();     // charging through the gate input also counts
+                var input = GetComponent<StackingFormInput>();
                 return Input.GetKey(LeeConfig.ChakraChargeKey.Value.MainKey) || (input && input.IsCharging);
             };
             chakra.chargeLayer = "Arms, Override";

@@ -107,7 +107,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             {
                 // This runs on authority only and before any setup. When it redirects,
                 // base.OnEnter never runs for this state.
-                var knocked = RockLeeMod.Survivors.Lee.LeeSkillUtil.FindKnocked(this, 18f);
+                var knocked = LeeSkillUtil.FindKnocked(this, 18f);
                 if (knocked)
                 {
                     // FixedUpdate returns at once on this flag, skipping base.FixedUpdate as well.
@@ -217,7 +217,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             {
                 // Results are sorted by distance, so this keeps the nearest foe that is not higher
                 // than airTrackLevel above Lee.
-                if (!candidate || RockLeeMod.Survivors.Lee.LeeSkillUtil.Core(candidate).y > origin.y + airTrackLevel) continue;
+                if (!candidate || LeeSkillUtil.Core(candidate).y > origin.y + airTrackLevel) continue;
                 this.airTarget = candidate;
                 break;
             }
@@ -234,12 +234,12 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
         {
             if (!this.isAuthority) return;
 
-            var target = RockLeeMod.Survivors.Lee.LeeSkillUtil.FindTarget(this, openerRange, 45f);
+            var target = LeeSkillUtil.FindTarget(this, openerRange, 45f);
             if (!target) return;
 
             // A target 5 m away with radius 1 leaves a 2.8 m gap. A gap within the normal 1 m
             // first step keeps the table value, but Lee still turns to face the target.
-            var gap = Vector3.Distance(this.transform.position, target.transform.position) - RockLeeMod.Survivors.Lee.LeeSkillUtil.Radius(target) - 1.2f;
+            var gap = Vector3.Distance(this.transform.position, target.transform.position) - LeeSkillUtil.Radius(target) - 1.2f;
             if (gap > StepDist[0])
             {
                 this.stepDist = Mathf.Min(gap, openerMax);
@@ -258,7 +258,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
         {
             if (!this.isAuthority) return;
 
-            var target = RockLeeMod.Survivors.Lee.LeeSkillUtil.FindTarget(this, lungeRange, 30f);
+            var target = LeeSkillUtil.FindTarget(this, lungeRange, 30f);
             if (!target) return;
 
             var radius = target.healthComponent && target.healthComponent.body ? target.healthComponent.body.radius : 0f;
@@ -308,7 +308,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                         && this.airTarget.healthComponent.alive
                         && this.stopwatch < this.attackEndPercentTime * this.duration)
                     {
-                        var core = RockLeeMod.Survivors.Lee.LeeSkillUtil.Core(this.airTarget);
+                        var core = LeeSkillUtil.Core(this.airTarget);
                         var toTarget = core - this.characterBody.corePosition;
                         // Only an upward offset is dropped, so Lee follows a foe downward but
                         // never climbs toward one.
@@ -318,7 +318,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                         }
 
                         // stop just short of the body, staying in punch range.
-                        var shortfall = toTarget.magnitude - (1.5f + RockLeeMod.Survivors.Lee.LeeSkillUtil.Radius(this.airTarget));
+                        var shortfall = toTarget.magnitude - (1.5f + LeeSkillUtil.Radius(this.airTarget));
                         // A foe of radius 1 at 4 m leaves 1.5 m to cover. The Min keeps each
                         // frame's drift from passing that stop point.
                         if (shortfall > 0f)

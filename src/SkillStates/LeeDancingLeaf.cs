@@ -5,7 +5,6 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
 using SurvivorFramework.Movement;
-using SkillHitUtil = RockLeeMod.Survivors.Lee.LeeSkillUtil;
 
 namespace RockLeeMod.Survivors.Lee.SkillStates
 {
@@ -62,13 +61,13 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             // Blink to just in front of the target and face them.
             if (isAuthority && target)
             {
-                var targetCore = RockLeeMod.Survivors.Lee.LeeSkillUtil.Core(target);
+                var targetCore = LeeSkillUtil.Core(target);
                 var toward = targetCore - this.characterBody.corePosition;
                 toward.y = 0f;
                 toward = toward.sqrMagnitude > 0.0001f ? toward.normalized : this.characterDirection.forward;
                 // The blink point sits 1.2 m plus the target's radius short of its core, at core
                 // height. A radius of 1 puts Lee 2.2 m in front.
-                RockLeeMod.Survivors.Lee.LeeSkillUtil.Blink(this, targetCore - toward * (1.2f + RockLeeMod.Survivors.Lee.LeeSkillUtil.Radius(target)));
+                LeeSkillUtil.Blink(this, targetCore - toward * (1.2f + LeeSkillUtil.Radius(target)));
                 if (this.characterDirection)
                 {
                     this.characterDirection.forward = toward;
@@ -103,9 +102,9 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 Vector3 dir;
                 if (target && target.healthComponent && target.healthComponent.alive)
                 {
-                    var to = RockLeeMod.Survivors.Lee.LeeSkillUtil.Core(target) - this.characterBody.corePosition;
+                    var to = LeeSkillUtil.Core(target) - this.characterBody.corePosition;
                     // Close enough, or out of time: kick where the foe actually is.
-                    if (to.magnitude <= 1.5f + RockLeeMod.Survivors.Lee.LeeSkillUtil.Radius(target) || fixedAge >= maxDash)
+                    if (to.magnitude <= 1.5f + LeeSkillUtil.Radius(target) || fixedAge >= maxDash)
                     {
                         Kick(to);
                         return;
@@ -145,21 +144,21 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
 
             var hasTarget = target && target.healthComponent && target.healthComponent.alive;
             // With no living target, the blast centres 1.5 m ahead of the body.
-            var center = hasTarget ? RockLeeMod.Survivors.Lee.LeeSkillUtil.Core(target) : characterBody.corePosition + flat * 1.5f;
-            var combo = RockLeeMod.Survivors.Lee.LeeSkillUtil.Stun(DamageTypeCombo.GenericUtility);
+            var center = hasTarget ? LeeSkillUtil.Core(target) : characterBody.corePosition + flat * 1.5f;
+            var combo = LeeSkillUtil.Stun(DamageTypeCombo.GenericUtility);
             // The launch is mostly upward: 22 m/s up and 2 m/s along the kick.
             var launch = Vector3.up * launchSpeed + flat * 2f;
-            var hit = SkillHitUtil.Launch(this, center, kickRadius, coef, launch, combo);
+            var hit = LeeSkillUtil.Launch(this, center, kickRadius, coef, launch, combo);
             // make sure the locked target is hit even when the sphere missed it
             if (hasTarget && !hit.Contains(target.healthComponent))
             {
-                SkillHitUtil.HitOne(this, target, coef, launch, combo);
+                LeeSkillUtil.HitOne(this, target, coef, launch, combo);
                 hit.Add(target.healthComponent);
             }
             // mark everything the kick caught
             foreach (var victim in hit)
             {
-                SkillHitUtil.Mark(victim, markSeconds);
+                LeeSkillUtil.Mark(victim, markSeconds);
             }
             // Ungrounding for 0.1 s stops ground snapping from cancelling the 16 m/s follow, which
             // is slower than the 22 m/s launch.

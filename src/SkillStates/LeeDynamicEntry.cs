@@ -4,7 +4,6 @@ using RockLeeMod.Survivors.Lee;
 using RoR2;
 using UnityEngine;
 using KinematicCharacterController;
-using SkillHitUtil = RockLeeMod.Survivors.Lee.LeeSkillUtil;
 
 namespace RockLeeMod.Survivors.Lee.SkillStates
 {
@@ -74,7 +73,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             // every frame: turn toward the living target, or toward the aim without one,
             // at a capped rate.
             var seek = (target && target.healthComponent && target.healthComponent.alive)
-                ? (SkillHitUtil.Core(target) - characterBody.corePosition).normalized
+                ? (LeeSkillUtil.Core(target) - characterBody.corePosition).normalized
                 : GetAimRay().direction;
             // A maxMagnitudeDelta of 0 keeps dir at unit length.
             dir = Vector3.RotateTowards(dir, seek, (target ? turnRate : aimTurnRate) * dt, 0f).normalized;
@@ -96,7 +95,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
 
             var flightAge = fixedAge - windup;
             // a foe right next to the body, or a wall just ahead, ends the flight early.
-            var nearFoe = SkillHitUtil.FindTarget(this, 3f, 180f) != null;
+            var nearFoe = LeeSkillUtil.FindTarget(this, 3f, 180f) != null;
             var rock = flightAge >= minFlight
                 && Physics.CheckSphere(this.characterBody.corePosition + dir * 1.2f, 0.6f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
             // The hit flag holds the blast to one.
@@ -105,7 +104,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 // blast just ahead of the body
                 var burst = this.characterBody.corePosition + dir;
                 hit = true;
-                SkillHitUtil.Launch(this, burst, radius, coef, dir * knockback + Vector3.up * 6f, DamageTypeCombo.GenericSpecial);
+                LeeSkillUtil.Launch(this, burst, radius, coef, dir * knockback + Vector3.up * 6f, DamageTypeCombo.GenericSpecial);
                 // A foe bounces Lee back and up, a wall stops Lee dead, and otherwise part of the
                 // speed carries on.
                 characterMotor.velocity = nearFoe ? -dir * 8f + Vector3.up * 10f : (rock ? Vector3.zero : dir * speed * carry);

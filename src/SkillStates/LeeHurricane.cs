@@ -8,7 +8,6 @@ using SurvivorFramework.Movement;
 using UnityEngine;
 using UnityEngine.Networking;
 using KinematicCharacterController;
-using SkillHitUtil = RockLeeMod.Survivors.Lee.LeeSkillUtil;
 
 namespace RockLeeMod.Survivors.Lee.SkillStates
 {
@@ -43,7 +42,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             // Attack speed 2 gives 0.8 s. All timings are fractions of this, so they scale with
             // it.
             this.duration = baseDuration / attackSpeedStat;
-            RockLeeMod.Survivors.Lee.LeeSkillUtil.PlayFitted(this, "FullBody, Override", "HurricaneSpin", 1.6333333f, this.duration, 0.05f);
+            LeeSkillUtil.PlayFitted(this, "FullBody, Override", "HurricaneSpin", 1.6333333f, this.duration, 0.05f);
         }
 
         public override void FixedUpdate()
@@ -54,12 +53,12 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             if (!ringHigh && fixedAge >= this.duration * ringHighStart)
             {
                 ringHigh = true;
-                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringHighLen, ringHighHeight);
+                LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringHighLen, ringHighHeight);
             }
             if (!ringLow && fixedAge >= this.duration * ringLowStart)
             {
                 ringLow = true;
-                RockLeeMod.Survivors.Lee.Components.LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringLowLen, ringLowHeight);
+                LeeWindRing.Spawn(this.characterBody, radius, this.duration * ringLowLen, ringLowHeight);
             }
             // the blasts are authority only.
             if (this.isAuthority)
@@ -67,14 +66,14 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 if (!this.high && fixedAge >= this.duration * highAt)
                 {
                     this.high = true;
-                    RockLeeMod.Survivors.Lee.LeeSkillUtil.Launch(this, this.characterBody.corePosition, radius, coefHigh, Vector3.zero, RockLeeMod.Survivors.Lee.LeeSkillUtil.Stun(DamageTypeCombo.GenericSecondary));
+                    LeeSkillUtil.Launch(this, this.characterBody.corePosition, radius, coefHigh, Vector3.zero, LeeSkillUtil.Stun(DamageTypeCombo.GenericSecondary));
                 }
                 if (!this.low && fixedAge >= this.duration * lowAt)
                 {
                     this.low = true;
                     // The low blast sits 0.3 m lower, reaches 0.5 m wider and throws foes 12 m/s
                     // upward.
-                    RockLeeMod.Survivors.Lee.LeeSkillUtil.Launch(this, this.characterBody.corePosition + Vector3.down * 0.3f, radius + 0.5f, coefLow, Vector3.up * 12f, RockLeeMod.Survivors.Lee.LeeSkillUtil.Stun(DamageTypeCombo.GenericSecondary));
+                    LeeSkillUtil.Launch(this, this.characterBody.corePosition + Vector3.down * 0.3f, radius + 0.5f, coefLow, Vector3.up * 12f, LeeSkillUtil.Stun(DamageTypeCombo.GenericSecondary));
                 }
                 // Only the authority leaves the state.
                 if (fixedAge >= this.duration)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using EntityStates;
 using RockLeeMod.Survivors.Lee.Components;
 using RoR2;
@@ -156,7 +157,7 @@ namespace RockLeeMod.Survivors.Lee
             search.FilterOutGameObject(s.gameObject);
             // The results are sorted by distance and angle, so the first one is the pick. Null
             // when nothing is in the cone and in sight.
-            return System.Linq.Enumerable.FirstOrDefault(search.GetResults());
+            return search.GetResults().FirstOrDefault();
         }
 
         // play a clip's hit over a set time instead of its own length
@@ -276,7 +277,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             // tick.
             if (isAuthority && target) LeeSkillUtil.Blink(this, Spot(0f));
             // brief invincibility while closing in
-            if (NetworkServer.active) characterBody.AddTimedBuff(RoR2.RoR2Content.Buffs.HiddenInvincibility, 0.4f);
+            if (NetworkServer.active) characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.4f);
         }
 
         bool Alive => target && target.healthComponent && target.healthComponent.alive;
