@@ -18,7 +18,7 @@ namespace RockLeeMod.Survivors.Lee
         private class Data : BaseSkillInstanceData
         {
             public float nextCheck;
-            public bool has;
+            public bool hasTarget;
         }
 
         public override BaseSkillInstanceData OnAssigned([NotNull] GenericSkill skillSlot)
@@ -58,15 +58,15 @@ namespace RockLeeMod.Survivors.Lee
                 search.RefreshCandidates();
                 // The user's own body never counts as a target.
                 search.FilterOutGameObject(body.gameObject);
-                data.has = false;
+                data.hasTarget = false;
                 // One result is enough, so the loop stops at the first.
                 foreach (var hurtBox in search.GetResults())
                 {
-                    data.has = true;
+                    data.hasTarget = true;
                     break;
                 }
             }
-            return data.has;
+            return data.hasTarget;
         }
     }
 }

@@ -136,11 +136,11 @@ namespace RockLeeMod.Survivors.Lee.Components
             // Alpha fades in over the first 15% of a particle's life and out to zero at the end;
             // the start colours supply the tint.
             col.enabled = true;
-            Gradient g2 = new Gradient();
-            g2.SetKeys(
+            Gradient fade = new Gradient();
+            fade.SetKeys(
                 new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) },
                 new[] { new GradientAlphaKey(0f, 0f), new GradientAlphaKey(1f, 0.15f), new GradientAlphaKey(0f, 1f) });
-            col.color = g2;
+            col.color = fade;
 
             ParticleSystemRenderer psr = g.GetComponent<ParticleSystemRenderer>();
             psr.sharedMaterial = Soft();
@@ -525,9 +525,9 @@ namespace RockLeeMod.Survivors.Lee.Components
             ChildLocator cl = LeeTechFx.Locator(body);
 
             // A blaze on the chest, or on the body when the model has no chest.
-            Transform body1 = cl ? cl.FindChild("Chest") : null;
+            Transform chest = cl ? cl.FindChild("Chest") : null;
             Transform blaze = new GameObject("Blaze").transform;
-            blaze.SetParent(body1 ? body1 : body.transform, false);
+            blaze.SetParent(chest ? chest : body.transform, false);
             LeeTechFx.Flames(blaze, 1.5f, 160f, new Color(1f, 0.35f, 0.2f, 0.9f), new Color(0.75f, 0.03f, 0.03f, 0.8f), 0.9f);
             LeeTechFx.Flames(blaze, 0.8f, 90f, new Color(1f, 0.85f, 0.7f, 0.9f), new Color(1f, 0.3f, 0.15f, 0.9f), 0.4f);
             // The blaze and limb trails live on the model rather than the host, so each needs its

@@ -96,10 +96,10 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             var flightAge = fixedAge - windup;
             // a foe right next to the body, or a wall just ahead, ends the flight early.
             var nearFoe = LeeSkillUtil.FindTarget(this, 3f, 180f) != null;
-            var rock = flightAge >= minFlight
+            var wall = flightAge >= minFlight
                 && Physics.CheckSphere(this.characterBody.corePosition + dir * 1.2f, 0.6f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
             // The hit flag holds the blast to one.
-            if (!hit && (nearFoe || rock || flightAge >= flight))
+            if (!hit && (nearFoe || wall || flightAge >= flight))
             {
                 // blast just ahead of the body
                 var burst = this.characterBody.corePosition + dir;
@@ -107,7 +107,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 LeeSkillUtil.Launch(this, burst, radius, coef, dir * knockback + Vector3.up * 6f, DamageTypeCombo.GenericSpecial);
                 // A foe bounces Lee back and up, a wall stops Lee dead, and otherwise part of the
                 // speed carries on.
-                characterMotor.velocity = nearFoe ? -dir * 8f + Vector3.up * 10f : (rock ? Vector3.zero : dir * speed * carry);
+                characterMotor.velocity = nearFoe ? -dir * 8f + Vector3.up * 10f : (wall ? Vector3.zero : dir * speed * carry);
                 outer.SetNextStateToMain();
             }
         }

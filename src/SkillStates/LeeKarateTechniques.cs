@@ -53,7 +53,7 @@ namespace RockLeeMod.Survivors.Lee
         public static List<HealthComponent> Launch(BaseState s, Vector3 center, float radius, float coef,
                                                    Vector3 velocityChange, DamageTypeCombo type)
         {
-            List<HealthComponent> inMiddle = new List<HealthComponent>();
+            List<HealthComponent> hit = new List<HealthComponent>();
             SphereSearch search = new SphereSearch
             {
                 origin = center, radius = radius,
@@ -67,12 +67,12 @@ namespace RockLeeMod.Survivors.Lee
             {
                 HealthComponent hc = hurt ? hurt.healthComponent : null;
                 // Skips dead enemies and any already hit by this call.
-                if (!hc || !hc.alive || inMiddle.Contains(hc)) continue;
-                inMiddle.Add(hc);
+                if (!hc || !hc.alive || hit.Contains(hc)) continue;
+                hit.Add(hc);
                 // each one is aimed and landed by hand like a one-target move
                 HitOne(s, hurt, coef, velocityChange, type, 0f);
             }
-            return inMiddle;
+            return hit;
         }
 
         public static void HitOne(BaseState s, HurtBox hb, float coef, Vector3 velocityChange,
@@ -271,9 +271,9 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
             filtered = target ? LeeSkillUtil.Core(target) : characterBody.corePosition;
 
             PlayCrossfade("FullBody, Override", "DashStart", "Slash.playbackRate", 0.15f, 0.05f);
-            // Keeps the motor from snapping her back to the ground while rootMotion moves her.
+            // Keeps the motor from snapping him back to the ground while rootMotion moves him.
             if (isAuthority && characterMotor) characterMotor.Motor.ForceUnground();
-            // She starts at the stand-off spot, so the dash check usually passes on the first
+            // He starts at the stand-off spot, so the dash check usually passes on the first
             // tick.
             if (isAuthority && target) LeeSkillUtil.Blink(this, Spot(0f));
             // brief invincibility while closing in
@@ -365,14 +365,14 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                                 // star, not a ring: every hit comes from a random direction around the body
                                 Vector3 o = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up)
                                             * Vector3.forward * (1.6f + LeeSkillUtil.Radius(target));
-                                Vector3 to2 = filtered + o
-                                              + Vector3.up * Random.Range(-0.6f, 0.8f) - characterBody.corePosition;
-                                // flies to the spot from wherever the last hit left her
-                                characterMotor.rootMotion += to2;
+                                Vector3 toSpot = filtered + o
+                                                 + Vector3.up * Random.Range(-0.6f, 0.8f) - characterBody.corePosition;
+                                // flies to the spot from wherever the last hit left him
+                                characterMotor.rootMotion += toSpot;
                                 // Cleared so the spring starts fresh from the new spot instead of
                                 // keeping the old pull.
                                 springVel = Vector3.zero;
-                                // Faces back toward the target from the side she appeared on.
+                                // Faces back toward the target from the side he appeared on.
                                 facing = -new Vector3(o.x, 0f, o.z).normalized;
                                 LeeSkillUtil.HitOne(this, target, 1.4f, Vector3.up * 4f,
                                     LeeSkillUtil.Stun(DamageTypeCombo.GenericSpecial));
@@ -382,7 +382,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                         {
                             phase = Phase.Dive;
                             phaseStart = fixedAge;
-                            // The dive hit drives the target down at the speed she dives.
+                            // The dive hit drives the target down at the speed he dives.
                             if (Alive) LeeSkillUtil.HitOne(this, target, 1f, Vector3.down * diveSpeed,
                                 LeeSkillUtil.Stun(DamageTypeCombo.GenericSpecial));
                         }
@@ -392,8 +392,8 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 case Phase.Dive:
                     {
                         // The step is capped at diveSpeed·dt (0.9 m at dt 0.02) and then forced to
-                        // drop at least 60% of that (0.54 m), so she descends even when the target
-                        // is above her.
+                        // drop at least 60% of that (0.54 m), so he descends even when the target
+                        // is above him.
                         Vector3 dive = Vector3.ClampMagnitude(Alive
                                 ? filtered + Vector3.up * 0.8f - characterBody.corePosition
                                 : Vector3.down,
@@ -404,7 +404,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                         if (characterDirection) characterDirection.forward =
                             Quaternion.AngleAxis(spinDegPerSec * dt, Vector3.up) * characterDirection.forward;
 
-                        // She lands on touching ground or after 1 s of diving, whichever comes
+                        // He lands on touching ground or after 1 s of diving, whichever comes
                         // first.
                         if (characterMotor.isGrounded || fixedAge - phaseStart > 1f) Land();
                         break;
@@ -562,9 +562,8 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
                 Transform hand = loc ? loc.FindChild(o % 2 == 0 ? "HandR" : "HandL") : null;
                 Vector3 start = hand ? hand.position : characterBody.corePosition + fwd;
                 // every punch drifts off a different amount, so it reads as a fan
-                Vector3 dd = fwd + e * FanX[o % FanX.Length] + u * FanY[o % FanY.Length];
                 // The 12-slot fan repeats for punches 12 to 19.
-                Vector3 a = dd.normalized;
+                Vector3 a = (fwd + e * FanX[o % FanX.Length] + u * FanY[o % FanY.Length]).normalized;
                 // each punch is a cluster of two shots out of the same hand
                 foreach (float spread in new[] { -0.09f, 0.09f })
                 {
