@@ -319,7 +319,7 @@ namespace RockLeeMod.Survivors.Lee
         /// </summary>
         private void AddTechniqueSkill()
         {
-            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "GateTechnique", true);
+            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, Components.LeeGateTechnique.SkillName, true);
             var keys = Components.LeeGateTechnique.Keys;
             var defs = new SkillDef[keys.Length];
             // Icons are picked by index and clamped, so any key past the sixth reuses

@@ -23,7 +23,7 @@ namespace RockLeeMod.Survivors.Lee
 
             // Each key is this prefix plus a suffix, so changing the prefix renames every key at
             // once.
-            string prefix = "BRILEREL_ROCKLEE_";
+            string prefix = LeeSurvivor.LEE_PREFIX;
             Language.Add(prefix + "NAME", "Rock Lee");
             Language.Add(prefix + "SUBTITLE", "Handsome Devil of the Leaf");
             // \r\n\r\n separates the bullet paragraphs. The <color> tag opened at the end of the

@@ -48,8 +48,8 @@ namespace RockLeeMod.Survivors.Lee.Components
         /// <summary>
         /// Gates I–II give tier 1, III–V tier 2, VI tier 3, VII tier 4, and VIII tier 5.
         /// </summary>
-        public static int TierFor(int gate) => gate <= 0 ? 0 : gate <= 2 ? 1 : gate <= 5 ? 2
-            : gate == 6 ? 3 : gate == 7 ? 4 : 5;
+        public static int TierFor(int gate) => gate <= 0 ? None : gate <= 2 ? FrontLotus : gate <= 5 ? ReverseLotus
+            : gate == 6 ? Peacock : gate == 7 ? Tiger : NightMoth;
 
         public GenericSkill Skill => skill;
         public int Tier => TierFor(forms ? forms.ActiveForm : None);
@@ -83,7 +83,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                 skill.SetBaseSkill(SkillDefs[t]);
             }
             // With no gate open the icon just shows one stock.
-            if (t <= 0) { skill.stock = 1; return; }
+            if (t <= None) { skill.stock = 1; return; }
             float cd = Mathf.Max(0.01f, Cooldown[t]);
             // While a technique runs, the full cooldown is shown as remaining.
             float rem = active ? cd : cooldown[t];
@@ -110,21 +110,21 @@ namespace RockLeeMod.Survivors.Lee.Components
             for (int i = 1; i < cooldown.Length; i++) cooldown[i] = Mathf.Max(0f, cooldown[i] - dt);
             if (!KeyDown()) return;
             int tier = Tier;
-            if (tier <= 0 || cooldown[tier] > 0f || !bodyMachine || !bodyMachine.CanInterruptState(InterruptPriority.PrioritySkill)) return;
+            if (tier <= None || cooldown[tier] > 0f || !bodyMachine || !bodyMachine.CanInterruptState(InterruptPriority.PrioritySkill)) return;
             if (!body.healthComponent || !body.healthComponent.alive) return;
             if (chakra && !chakra.CanAfford(Cost[tier])) { Deny(); return; }
 
             EntityState next;
             switch (tier)
             {
-                case 1: case 2:
+                case FrontLotus: case ReverseLotus:
                     var target = FindTarget();
                     // A lotus with no target is refused before any chakra is spent.
                     if (!target) { Deny(); return; }
-                    next = tier == 1 ? (LeeLotusBase)new LeeFrontLotus { target = target } : new LeeReverseLotus { target = target };
+                    next = tier == FrontLotus ? (LeeLotusBase)new LeeFrontLotus { target = target } : new LeeReverseLotus { target = target };
                     break;
-                case 3: next = new LeeMorningPeacock(); break;
-                case 4: next = new LeeDaytimeTiger(); break;
+                case Peacock: next = new LeeMorningPeacock(); break;
+                case Tiger: next = new LeeDaytimeTiger(); break;
                 default: next = new LeeNightMoth(); break;
             }
             // Chakra is taken only after a state has been chosen, so refused presses cost nothing.

@@ -47,8 +47,8 @@ namespace RockLeeMod.Survivors.Lee.Components
         public static void InitContent()
         {
             // Slot 0 stays empty so a gate number indexes its buff directly.
-            gateBuffs = new BuffDef[9];
-            for (int i = 1; i <= 8; i++)
+            gateBuffs = new BuffDef[Count + 1];
+            for (int i = 1; i <= Count; i++)
             {
                 gateBuffs[i] = Modules.Content.CreateAndAddBuff("bdLeeGate" + i, null, Color.white, false, false);
                 gateBuffs[i].isHidden = true;
@@ -98,7 +98,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             // again does not add them twice.
             if (forms.forms.Count <= 1)
             {
-                for (int i = 1; i <= 8; i++)
+                for (int i = 1; i <= Count; i++)
                 {
                     // Each lambda needs its own copy; capturing i would see 9 after the loop and
                     // index past the arrays.
@@ -110,7 +110,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                         damage = () => Damage[g], speed = () => Speed[g], attackSpeed = () => AttackSpeed[g],
                         healthDrainPerSecond = () => Drain[g] * DrainMult(g),
                         // Only the last gate's drain may kill.
-                        healthCostCanKill = g == 8,
+                        healthCostCanKill = g == Count,
                     });
                 }
             }
@@ -138,7 +138,7 @@ namespace RockLeeMod.Survivors.Lee.Components
 
         private bool CanOpen(int g)
         {
-            if (g < 1 || g > 8) return false;
+            if (g < 1 || g > Count) return false;
             if (chakra && !chakra.CanAfford(ChakraCost[g])) return false;
             // Gate VIII needs gate VII to be open now and to have been open at least 3 s.
             if (g == 8) { if (gate7Since < 0f || Time.time - gate7Since < gate8NeedsGate7Seconds) return false; }
@@ -181,7 +181,7 @@ namespace RockLeeMod.Survivors.Lee.Components
             var loc = ml && ml.modelTransform ? ml.modelTransform.GetComponent<ChildLocator>() : null;
             if (!loc) return;
             // The gated look starts at gate III.
-            bool gated = gate >= 3;
+            bool gated = gate >= GatedModelFrom;
             foreach (var n in BaseLook) { var t = loc.FindChild(n); if (t) t.gameObject.SetActive(!gated); }
             foreach (var n in GateLook) { var t = loc.FindChild(n); if (t) t.gameObject.SetActive(gated); }
         }
