@@ -97,7 +97,6 @@ namespace RockLeeMod.Survivors.Lee.Components
         {
             // Only the owning player's copy reads keys and runs cooldowns.
             if (!body || !body.hasEffectiveAuthority || !body.isPlayerControlled) return;
-            float dt = Time.deltaTime;
             DriveSkill();
             if (active)
             {
@@ -107,7 +106,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                 return;
             }
             // Cooldowns do not tick while a technique is running.
-            for (int i = 1; i < cooldown.Length; i++) cooldown[i] = Mathf.Max(0f, cooldown[i] - dt);
+            for (int i = 1; i < cooldown.Length; i++) cooldown[i] = Mathf.Max(0f, cooldown[i] - Time.deltaTime);
             if (!KeyDown()) return;
             int tier = Tier;
             if (tier <= None || cooldown[tier] > 0f || !bodyMachine || !bodyMachine.CanInterruptState(InterruptPriority.PrioritySkill)) return;
@@ -121,7 +120,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                     var target = FindTarget();
                     // A lotus with no target is refused before any chakra is spent.
                     if (!target) { Deny(); return; }
-                    next = tier == FrontLotus ? (LeeLotusBase)new LeeFrontLotus { target = target } : new LeeReverseLotus { target = target };
+                    next = tier == FrontLotus ? new LeeFrontLotus { target = target } : new LeeReverseLotus { target = target };
                     break;
                 case Peacock: next = new LeeMorningPeacock(); break;
                 case Tiger: next = new LeeDaytimeTiger(); break;

@@ -576,9 +576,8 @@ namespace RockLeeMod.Survivors.Lee.Components
                 return;
             }
             transform.position = body.corePosition;
-            Vector3 up = Vector3.up;
             Vector3 fwd = body.characterDirection ? body.characterDirection.forward : body.transform.forward;
-            Vector3 side = Vector3.Cross(up, fwd).normalized;
+            Vector3 side = Vector3.Cross(Vector3.up, fwd).normalized;
             bool launched = age >= launchAt;
             for (int c = 0; c < coils.Length; c++)
             {
@@ -588,7 +587,7 @@ namespace RockLeeMod.Survivors.Lee.Components
                 // Radii run 0.8 to 1.25 m before launch and 0.9 to 1.65 m after.
                 float ring = launched ? 0.9f + 0.25f * c : 0.8f + 0.15f * c;
                 Vector3 rel = launched
-                    ? (side * Mathf.Cos(a) + up * Mathf.Sin(a)) * ring
+                    ? (side * Mathf.Cos(a) + Vector3.up * Mathf.Sin(a)) * ring
                     : new Vector3(Mathf.Cos(a) * ring, Mathf.Repeat(age * 2.5f + c * 0.25f, 1f) * 2.2f - 1f, Mathf.Sin(a) * ring);
                 coils[c].position = body.corePosition + rel;
             }

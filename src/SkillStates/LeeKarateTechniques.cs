@@ -182,10 +182,9 @@ namespace RockLeeMod.Survivors.Lee
             CharacterMotor motor = s.characterMotor;
             if (!body || !motor) return;
             Vector3 from = body.corePosition;
-            Vector3 delta = core - from;
             // Moves the root by the core's offset, so the core, not the feet, lands on the given
             // point.
-            motor.Motor.SetPosition(body.transform.position + delta, true);
+            motor.Motor.SetPosition(body.transform.position + (core - from), true);
             motor.velocity = Vector3.zero;
             SurvivorFramework.Ninja.NinjaSpeedLines.Spawn(LeeSurvivor.SpeedLines, from, core, true);
         }
@@ -525,8 +524,7 @@ namespace RockLeeMod.Survivors.Lee.SkillStates
 
         Vector3 Front(float dist)
         {
-            Vector3 fwd = GetAimRay().direction;
-            return characterBody.corePosition + fwd * dist;
+            return characterBody.corePosition + GetAimRay().direction * dist;
         }
 
         public override void FixedUpdate()
