@@ -40,8 +40,8 @@ namespace SurvivorFramework.Ninja
             if (charging) pool.Add(ChargeRate * Time.fixedDeltaTime);
             if (charging == isCharging) return;
             isCharging = charging;
-            // Plain names: the pose "ChargeChakra" holds while charging, and the empty state
-            // "BufferEmpty" hands the layer back.
+            // The pose "ChargeChakra" holds while charging, and the empty state "BufferEmpty"
+            // hands the layer back.
             var animator = body.modelLocator.modelTransform.GetComponent<Animator>();
             int layer = animator.GetLayerIndex(chargeLayer);
             if (layer >= 0) animator.CrossFadeInFixedTime(charging ? "ChargeChakra" : "BufferEmpty", 0.1f, layer);
