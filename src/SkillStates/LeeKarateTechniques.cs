@@ -9,7 +9,6 @@ using UnityEngine.Networking;
 
 namespace RockLeeMod.Survivors.Lee
 {
-    // ===================== shared phase logic for front / reverse lotus =====================
     static class LeeSkillUtil
     {
         public static void Blast(BaseState s, Vector3 pos, float radius, float coef, Vector3 bonusForce,
